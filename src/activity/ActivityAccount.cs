@@ -504,7 +504,7 @@ public class ActivityAccount: ActivityBase, IActivityob, ITplCall {
       Tclog.D(TAG+"/Search", "v");
       // The search screen works on this screen's working copy, and the pick returns through
       // "ret-asa".
-      ActivityManager.GetActivity("acsaccount")!.SetCurrset(this.GetCurrset());
+      ActivityManager.GetActivity("acsaccount")!.SetCurrset((BaseDataobSet)this.GetCurrset());
       ActivityManager.Forward(ID, httpReq, httpResp, new("acsaccount", "s", "ret-asa"));
       return true;
    }

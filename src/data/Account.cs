@@ -786,7 +786,7 @@ namespace draterel.data
             }
             List<string> messages = new();
 
-            string[] errorcodes = ErrorGetcodes();
+            string[] errorcodes = ErrorGetcodes().ToArray();
             for (int i = 0; i < errorcodes.Length; i++)
             {
                 switch (Tcint.GetInt(errorcodes[i]))

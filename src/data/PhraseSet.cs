@@ -43,7 +43,7 @@ namespace draterel.data
         string filename = AppConfig.iniDirStr + ds + "strings.xml";
         string buf;
 
-        string[] lines = Tcfile.ReadLines(filename);
+        List<string> lines = Tcfile.ReadLines(filename);
 
         foreach (string line in lines)
         {

@@ -13,6 +13,11 @@ namespace draterel.data
 		private const string TAG = "Voucher";
 
 		public static readonly byte DT = (byte)'J';
+
+		private const int ERROR_NO_ENTRIES = 1;
+		private const int ERROR_ACNUM_ILLEGAL = 2;
+		private const int ERROR_TOTAL_NONZERO = 3;
+
 		/** fieldnames with key as position 0 and not in view */
 		public static readonly string [] VIEWFIELDNAMES = { "vnum", "vdate", "vnote", "vrecur" };
 		/** fieldnames with key as position 0 and not in view plus totals for view */

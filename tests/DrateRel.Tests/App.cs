@@ -1,0 +1,94 @@
+using System.Net;
+using System.Text.RegularExpressions;
+using draterel;
+using draterel.activity;
+using draterel.data;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace DrateRel.Tests;
+
+/// <summary>
+/// Starts the program once per test run, as Main does, on a fresh data folder, and talks to its
+/// HTTP server as the browser does. The program's state is static, so tests run one at a time.
+/// </summary>
+public class App
+{
+  public static readonly string Root = Path.Combine(Path.GetTempPath(), "draterel-test-" + Guid.NewGuid().ToString("N")[..8]);
+
+  static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
+
+  static bool started;
+
+  /// <summary>The last page the server answered.</summary>
+  public static string Page = "";
+
+  public static void Start()
+  {
+    if (started)
+      return;
+    started = true;
+    Environment.SetEnvironmentVariable("DRATERELROOT", Root);
+    Boot();
+  }
+
+  /// <summary>Starts the program on Root and waits until it answers.</summary>
+  public static void Boot()
+  {
+    TcApplication.form = new TcApplication();
+    CompanySet.Init();
+    for (int i = 0; i < 300 && !Running(); i++)
+      Thread.Sleep(100);
+    Assert.True(Running(), "server did not start");
+  }
+
+  /// <summary>Stops the program's server and starts the program again on the same folder.</summary>
+  public static void Restart()
+  {
+    Start();
+    Netapp.GetHttpServer().Stop();
+    Boot();
+  }
+
+  static bool Running()
+  {
+    try
+    {
+      return Netapp.GetHttpServer() != null && CompanySet.GetActiveCompany() != null
+        && client.GetAsync(Netapp.GetListeningInfo() + "/favicon.ico").Result != null;
+    }
+    catch
+    {
+      return false;
+    }
+  }
+
+  /// <summary>Opens the start URL, as the program does through the browser.</summary>
+  public static string Open()
+  {
+    Start();
+    Page = client.GetStringAsync(ActivityManager.GetStartUrl()).Result;
+    return Page;
+  }
+
+  /// <summary>Posts the form fields with action ac, carrying pg, st and pt of the last page.</summary>
+  public static string Post(string ac, params (string key, string value)[] fields)
+  {
+    var all = fields.Select(f => f.key + "=" + f.value).ToList();
+    all.Add("pg=" + Field("pg"));
+    all.Add("ac=" + ac);
+    all.Add("st=" + Field("st"));
+    all.Add("pt=" + Field("pt"));
+    string body = "wf=" + WebUtility.UrlEncode(string.Join("&", all)) + "&rq=eof";
+    var content = new StringContent(body, System.Text.Encoding.UTF8, "application/x-www-form-urlencoded");
+    Page = client.PostAsync(Netapp.GetListeningInfo() + "/tcrq", content).Result.Content.ReadAsStringAsync().Result;
+    return Page;
+  }
+
+  /// <summary>The value of the hidden form field name on the last page.</summary>
+  public static string Field(string name)
+  {
+    var m = Regex.Match(Page, "name=\"" + name + "\"[^>]*value=\"([^\"]*)\"");
+    return m.Success ? m.Groups[1].Value : "";
+  }
+}
