@@ -57,7 +57,7 @@ namespace draterel.data {
 	public static string EMAIL_TO_BUGREPORT="bugreport@product.example";
 
     // web urls
-    public static readonly string TCWEBURL="https://product.example";
+    public static readonly string TCWEBURL=Environment.GetEnvironmentVariable("DRATERELWEBURL") ?? "https://product.example";
 
     // database
     public static readonly string SWVERSIONNAME="v1.4.0";

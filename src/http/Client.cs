@@ -89,7 +89,7 @@ internal class Client
         "Server: {1}"+Tcp.NL+
         "Content-Length: {2}"+Tcp.NL+
         "Content-Type: {3}"+Tcp.NL+
-        "Keep-Alive: Close"+Tcp.NL+
+        "Connection: close"+Tcp.NL+
         "Cache-Control: {4}"+Tcp.NL+
         Tcp.NL, status, serverName, contentBytes.Length, contentType, cacheControl);
 
@@ -211,7 +211,7 @@ internal class Client
           "Server: {1}"+Tcp.NL+
           "Content-Length: {2}"+Tcp.NL+
           "Content-Type: {3}"+Tcp.NL+
-          "Keep-Alive: Close"+Tcp.NL+
+          "Connection: close"+Tcp.NL+
           "Cache-Control: {4}"+Tcp.NL+
           Tcp.NL, 
           status, serverName, contentBytes.Length, contentType, cacheControl);
