@@ -200,7 +200,7 @@ namespace draterel.activity
 	  {
             new PmenuListItem(S.Get("point") + ": " + Company.cdecsep_options[0], Company.cdecsep_options[0]),
             new PmenuListItem(S.Get("comma") + ": " + Company.cdecsep_options[1], Company.cdecsep_options[1]),
-            new PmenuListItem(S.Get("apostrophe") + ": " + Company.cdecsep_options[2], ""+Tcp.DS + Company.cdecsep_options[2])
+            new PmenuListItem(S.Get("apostrophe") + ": " + Company.cdecsep_options[2], Company.cdecsep_options[2])
 	  };
           return (new PickMenu("cdecsep", cdecseps)).GetContent();
 	}

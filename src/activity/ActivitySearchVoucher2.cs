@@ -121,6 +121,11 @@ namespace draterel.activity
       {
         // Month stepping resets the filter before jumping.
         currFilter.Set(null);
+        // The list is shown without the filter again; the rebuild makes the first voucher
+        // current, so the voucher to jump from is kept.
+        IDataob fromob = GetCurrob();
+        RebuildItemList();
+        SetCurrob(fromob);
 
         // Jumps from the current voucher; if none is found, the current voucher is kept and
         // #nodata is shown.

@@ -371,6 +371,8 @@ namespace draterel.activity
                 // account search.
                 ViewToModel(httpReq);
                 ClearErrors();
+                // The search lists the active company's accounts, not a set it was given earlier.
+                ActivityManager.GetActivity("acsaccount").SetCurrset(CompanySet.GetActiveCompany().GetAccountSet());
                 ActivityManager.Forward(ID, httpReq, httpResp, new ActivityManager.Caller("acsaccount", "s", "ret-asa"));
                 return true;
             }
@@ -1526,6 +1528,11 @@ namespace draterel.activity
                 this.EokClick(httpReq);
                 Tclog.D(TAGX, "back");
             }
+            else
+            {
+                // The form is read here, while its entry is still the current one.
+                ViewToModel(httpReq);
+            }
 
             VoucherSet vouchset = (VoucherSet)GetCurrset();
             Voucher currVoucher = (Voucher)GetCurrob();
@@ -1539,7 +1546,9 @@ namespace draterel.activity
             }
             DelEmptyEntries();
 
-            if (Xbasesave(httpReq, httpResp))
+            // The form was read above: DelEmptyEntries may have moved the current entry, and
+            // reading it again would write the form's entry fields into another entry.
+            if (Xbasesave(null, httpResp))
             {
                 // The number is captured before InsEmpty can replace the current voucher with a
                 // new empty one, so the saved message names the voucher that was actually stored.
