@@ -204,8 +204,10 @@ public class ActivityReportCommon {
 		} else {
 			rparam.SetRedate(draterel.util.Tcdate.SetDayToLast(draterel.util.Tcdate.AddDateByMonths(rparam.GetRedate(), month)));
 		}
-		// Dates must be normalized before the report recomputes its range.
+		// Dates must be normalized before the report recomputes its range. The CSV lines of the
+		// old range are dropped, since the reports build them only when there are none.
 		SetRangeToMonth();
+		((Report)reportob).GetCsvLines().Clear();
 		reportob.ResetDateRange();
 	}
 	
