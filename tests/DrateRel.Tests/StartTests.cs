@@ -9,6 +9,9 @@ public class StartTests
 
   static string[] CompanyFiles() => Directory.GetFiles(Db, "data-*.dat").Select(Path.GetFileName).Order().ToArray()!;
 
+  /// <summary>The demo company over the two years before this one and the new company of this year.</summary>
+  static readonly string[] Seeded = { $"data-000-{DateTime.Now.Year - 2}.dat", $"data-000-{DateTime.Now.Year - 1}.dat", $"data-001-{DateTime.Now.Year}.dat" };
+
   [Fact]
   public void FirstStartSeedsThreeCompaniesAndSecondStartReadsThemBack()
   {
@@ -16,10 +19,10 @@ public class StartTests
     Assert.StartsWith("<html>", page);
     foreach (var f in new[] { "settings.dat", "companyset.dat", "themeset.dat" })
       Assert.True(File.Exists(Path.Combine(Db, f)), f);
-    for (int i = 0; i < 100 && CompanyFiles().Length < 3; i++)
+    for (int i = 0; i < 100 && Seeded.Except(CompanyFiles()).Any(); i++)
       Thread.Sleep(100);
     var files = CompanyFiles();
-    Assert.Equal(3, files.Length);
+    Assert.Empty(Seeded.Except(files));
     int companies = CompanySet.GetInstance().GetSize();
     string active = CompanySet.GetActiveCompany().GetHedStr();
 
