@@ -227,6 +227,9 @@ namespace draterel.activity
         }
 
         GetCurrob().SaveCopyToDb();  // so that all following sees this record
+        // Cancel restores the copy taken by SetCurrob: take it again, or a Cancel after this save
+        // would bring back the values of before it (password, encryption).
+        SetCurrob(GetCurrob());
 
         if(langChanged)
         {
