@@ -25,26 +25,7 @@ namespace draterel.util
       }
       // xclip forks a child that serves the selection; its output is redirected so the child
       // does not hold our console, and never read.
-      ProcessStartInfo info = GetStartInfo("-selection clipboard");
-      info.RedirectStandardInput = true;
-      info.StandardInputEncoding = new UTF8Encoding(false);
-      try
-      {
-        using Process process = Process.Start(info)!;
-        process.StandardInput.Write(text);
-        process.StandardInput.Close();
-        if (!process.WaitForExit(TIMEOUTMS))
-        {
-          Tclog.E(x, "timeout");
-          process.Kill(true);
-          return;
-        }
-        Tclog.D(x, "exit=" + process.ExitCode);
-      }
-      catch (Exception e)
-      {
-        Tclog.E(x, "failed", e);
-      }
+      Run(x, new ProcessStartInfo(EXEC, "-selection clipboard"), text, TIMEOUTMS);
     }
 
     /// <summary>
@@ -58,33 +39,8 @@ namespace draterel.util
         Tclog.D(x, "no display");
         return "";
       }
-      ProcessStartInfo info = GetStartInfo("-selection clipboard -o");
-      info.StandardOutputEncoding = new UTF8Encoding(false);
-      try
-      {
-        using Process process = Process.Start(info)!;
-        var outTask = process.StandardOutput.ReadToEndAsync();
-        var errTask = process.StandardError.ReadToEndAsync();
-        if (!process.WaitForExit(TIMEOUTMS))
-        {
-          Tclog.E(x, "timeout");
-          process.Kill(true);
-          return "";
-        }
-        if (process.ExitCode != 0 || !outTask.Wait(TIMEOUTMS))
-        {
-          // e.g. an empty clipboard: "target STRING not available"
-          Tclog.D(x, "exit=" + process.ExitCode + " " + (errTask.Wait(TIMEOUTMS) ? errTask.Result.Trim() : ""));
-          return "";
-        }
-        return outTask.Result;
-      }
-      catch (Exception e)
-      {
-        // xclip not installed
-        Tclog.D(x, "failed " + e.Message);
-        return "";
-      }
+      // an empty clipboard exits non-zero: "target STRING not available"
+      return Run(x, new ProcessStartInfo(EXEC, "-selection clipboard -o"), null, TIMEOUTMS);
     }
 
     private static bool HasDisplay()
@@ -92,15 +48,53 @@ namespace draterel.util
       return !string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY"));
     }
 
-    private static ProcessStartInfo GetStartInfo(string arguments)
+    /// <summary>
+    /// Runs a clipboard program with text on its input (SetText) or none (GetText) and gives
+    /// its output as UTF-8; "" when it fails, exits non-zero or takes longer than timeoutms.
+    /// </summary>
+    internal static string Run(string x, ProcessStartInfo info, string? input, int timeoutms)
     {
-      return new ProcessStartInfo(EXEC, arguments)
+      info.UseShellExecute = false;
+      info.CreateNoWindow = true;
+      info.RedirectStandardInput = input != null;
+      info.RedirectStandardOutput = true;
+      info.RedirectStandardError = true;
+      info.StandardInputEncoding = input != null ? new UTF8Encoding(false) : null;
+      info.StandardOutputEncoding = new UTF8Encoding(false);
+      try
       {
-        UseShellExecute = false,
-        CreateNoWindow = true,
-        RedirectStandardOutput = true,
-        RedirectStandardError = true,
-      };
+        using Process process = Process.Start(info)!;
+        if (input != null)
+        {
+          process.StandardInput.Write(input);
+          process.StandardInput.Close();
+          if (!process.WaitForExit(timeoutms))
+          {
+            Tclog.E(x, "timeout");
+            process.Kill(true);
+          }
+          return "";
+        }
+        var outTask = process.StandardOutput.ReadToEndAsync();
+        if (!process.WaitForExit(timeoutms))
+        {
+          Tclog.E(x, "timeout");
+          process.Kill(true);
+          return "";
+        }
+        if (process.ExitCode != 0 || !outTask.Wait(timeoutms))
+        {
+          Tclog.D(x, "exit=" + process.ExitCode);
+          return "";
+        }
+        return outTask.Result;
+      }
+      catch (Exception e)
+      {
+        // the program is not installed
+        Tclog.D(x, "failed " + e.Message);
+        return "";
+      }
     }
   }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using System.Text;
 
 namespace draterel.util
 {
@@ -16,28 +15,8 @@ namespace draterel.util
 
     public static void SetText(string text)
     {
-      string x = TAG + "/SetText";
-      ProcessStartInfo info = GetStartInfo(
-        "[Console]::InputEncoding=[Text.Encoding]::UTF8; Set-Clipboard -Value ([Console]::In.ReadToEnd())");
-      info.RedirectStandardInput = true;
-      info.StandardInputEncoding = new UTF8Encoding(false);
-      try
-      {
-        using Process process = Process.Start(info)!;
-        process.StandardInput.Write(text);
-        process.StandardInput.Close();
-        if (!process.WaitForExit(TIMEOUTMS))
-        {
-          Tclog.E(x, "timeout");
-          process.Kill(true);
-          return;
-        }
-        Tclog.D(x, "exit=" + process.ExitCode);
-      }
-      catch (Exception e)
-      {
-        Tclog.E(x, "failed", e);
-      }
+      ClipBoardLinux.Run(TAG + "/SetText", GetStartInfo(
+        "[Console]::InputEncoding=[Text.Encoding]::UTF8; Set-Clipboard -Value ([Console]::In.ReadToEnd())"), text, TIMEOUTMS);
     }
 
     /// <summary>
@@ -45,48 +24,15 @@ namespace draterel.util
     /// </summary>
     public static string GetText()
     {
-      string x = TAG + "/GetText";
-      ProcessStartInfo info = GetStartInfo(
-        "[Console]::OutputEncoding=[Text.Encoding]::UTF8; Get-Clipboard -Raw");
-      info.RedirectStandardOutput = true;
-      info.StandardOutputEncoding = new UTF8Encoding(false);
-      try
-      {
-        using Process process = Process.Start(info)!;
-        var outTask = process.StandardOutput.ReadToEndAsync();
-        if (!process.WaitForExit(TIMEOUTMS))
-        {
-          Tclog.E(x, "timeout");
-          process.Kill(true);
-          return "";
-        }
-        if (process.ExitCode != 0 || !outTask.Wait(TIMEOUTMS))
-        {
-          Tclog.D(x, "exit=" + process.ExitCode);
-          return "";
-        }
-        // PowerShell ends its output with a line break of its own
-        string text = outTask.Result;
-        if (text.EndsWith("\r\n"))
-        {
-          text = text.Substring(0, text.Length - 2);
-        }
-        return text;
-      }
-      catch (Exception e)
-      {
-        Tclog.E(x, "failed", e);
-        return "";
-      }
+      string text = ClipBoardLinux.Run(TAG + "/GetText", GetStartInfo(
+        "[Console]::OutputEncoding=[Text.Encoding]::UTF8; Get-Clipboard -Raw"), null, TIMEOUTMS);
+      // PowerShell ends its output with a line break of its own
+      return text.EndsWith("\r\n") ? text.Substring(0, text.Length - 2) : text;
     }
 
     private static ProcessStartInfo GetStartInfo(string command)
     {
-      ProcessStartInfo info = new ProcessStartInfo(EXEC)
-      {
-        UseShellExecute = false,
-        CreateNoWindow = true,
-      };
+      ProcessStartInfo info = new ProcessStartInfo(EXEC);
       info.ArgumentList.Add("-NoProfile");
       info.ArgumentList.Add("-NonInteractive");
       info.ArgumentList.Add("-Command");
