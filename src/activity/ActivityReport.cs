@@ -517,7 +517,7 @@ namespace draterel.activity
 
         private string BmDisabled()
         {
-            var title = S.Get("Nothing");
+            var title = S.Get("nothing");
             return "<div class=\"circle cs36 fs16\" title=\"" + title + "\">x</div>";
         }
 

@@ -235,7 +235,7 @@ namespace draterel.data
         {
             return [
                 Tcint.GetStr(sid), slc, Tcint.GetStr(stid), Tcint.GetStr(sport),
-                suemail, sdelim, Tcint.GetStr(sblocperiod),
+                suemail, Tcstr.ReplaceRiskyCharsText(sdelim), Tcint.GetStr(sblocperiod),
                 Tcint.GetStr(sblocsizemax), Tcint.GetStr(sblocnummax),
                 Tcint.GetStr(sbcloudperiod), Tcdate.GetDateSaveStr(sbloclast),
                 Tcdate.GetDateSaveStr(sbcloudlast), sbcloudbkpath, spassw,
@@ -538,7 +538,8 @@ namespace draterel.data
                         SetSuemail(valueStr);
                         break;
                     case 'd':
-                        SetSdelim(valueStr);
+                        // A "|" delimiter is saved as its look-alike, so it can't split the line.
+                        SetSdelim(valueStr == Tcstr.ReplaceRiskyCharsText("|") ? "|" : valueStr);
                         break;
                     case 'p':
                         SetSblocperiod(Tcint.GetInt(valueStr, 1));

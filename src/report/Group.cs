@@ -107,7 +107,7 @@ public class Group : Report, IReportob
             }
             else
             {
-                Rparam compRparam = (Rparam)CompanySet.GetPrevYear(CompanySet.GetActiveCompany()).GetRparamSet().Get(Rparam.GetMapKey(rparam.GetRid()));
+                Rparam compRparam = (Rparam)CompanySet.GetPrevYear(CompanySet.GetActiveCompany()).GetRparamSet().Get(Rparam.GetMapKey(rparam.GetRid())).GetCopy();
                 SetCompRparam(compRparam);
                 // Same month and day, one year earlier.
                 compRparam.SetRsdate(Tcdate.AddDateByYears(rparam.GetRsdate(), -1));

@@ -12,6 +12,11 @@ namespace DrateRel.Tests;
 /// </summary>
 public class Screens3Tests
 {
+  public Screens3Tests()
+  {
+    App.Start();
+  }
+
   static int Year => CompanySet.GetActiveCompany().GetCyear();
 
   static string Dec31 => Year + "-12-31";
@@ -217,6 +222,14 @@ public class Screens3Tests
     Assert.Equal((profit.now + 55555, profit.prev), GroupRow("Profit (loss)"));
     Run("acr-incomest", ("rsdate", Year + "-01-01"), ("redate", Year + "-11-30"));
     Assert.Equal(revenueNov, GroupRow("Revenue").now);
+
+    // the comparison moves a copy of the dates: the previous year's own income statement keeps its own
+    var prev = CompanySet.GetPrevYear(CompanySet.GetActiveCompany())!.GetRparamSet();
+    Rparam PrevParam() => (Rparam)prev.Get(Rparam.GetMapKey(Rparam.RID_INCOMEST));
+    var dates = (PrevParam().GetRsdate(), PrevParam().GetRedate());
+    Run("acr-incomest", ("rsdate", Year + "-03-01"), ("redate", Year + "-03-31"), ("rcomp", "1"));
+    Assert.Contains(">" + (Year - 1) + "-03-01 - 03-31<", App.Page);
+    Assert.Equal(dates, (PrevParam().GetRsdate(), PrevParam().GetRedate()));
   }
 
   [Fact]

@@ -257,6 +257,15 @@ public class Screens4Tests
       Assert.Contains(S.GetNotModified(), Infos(page));
       Assert.DoesNotContain("typed@example.com", page);
       Assert.Contains("value=\"8491\"", page);
+
+      // "|" can't split the saved line: it reads back after a restart and the next CSV export uses it
+      SaveSettings(("sdelim", "|"));
+      App.Restart();
+      Assert.Equal("|", Se().GetSdelim());
+      App.Open();
+      App.Post("accompany");
+      App.Post("menu-0");
+      Assert.Contains("|", File.ReadAllLines(Path.Combine(AppConfig.repDirStr, "company.csv"))[0]);
     }
     finally
     {
