@@ -38,6 +38,24 @@ function sbmnc(ac) {
 
 function sbm(ac) { sbmnc(ac); }
 
+/* Opens or closes the pick menu pcm-ID. The other menus, but the always open pcm-ins, are closed
+   first, unless keep is set. */
+function opm(id, keep) {
+  var m = document.getElementById('pcm-' + id);
+  if (!m) return;
+  var show = (m.style.display != 'block');
+  var a = keep ? [] : document.querySelectorAll('div[id^="pcm-"]');
+  for (var i = 0; i < a.length; i++) if (a[i].id != 'pcm-ins') a[i].style.display = 'none';
+  m.style.display = show ? 'block' : 'none';
+}
+
+/* Yes/no field NAME with its button NAME-v: '-' = no, yes = the given sign. */
+function tgl(name, yes) {
+  var e = document.getElementById(name), v = document.getElementById(name + '-v');
+  e.value = (e.value == '-') ? yes : '-';
+  v.textContent = e.value;
+}
+
 /* Pick menu row (server html: pcmc('ID', 'VALUE')): menus menu and ins are actions,
    any other menu fills the form field named ID. */
 function pcmc(id, val) {
