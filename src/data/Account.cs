@@ -716,8 +716,9 @@ namespace draterel.data
                 if (IsTypeGroupheader())
                 {
                     // A header with no level takes one less than the last header's level, and
-                    // level 1 stays 1. Example: after a level 3 header it gets level 2.
-                    alevel = lastlevelG == 1 ? 1 : (lastlevelG - 1);
+                    // level 1 stays 1, as does the first header. Example: after a level 3 header
+                    // it gets level 2.
+                    alevel = lastlevelG <= 1 ? 1 : (lastlevelG - 1);
                 }
                 else
                 {

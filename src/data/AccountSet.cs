@@ -6,7 +6,7 @@ namespace draterel.data {
 	public class AccountSet : BaseDataobSet, IDataobSet {
 		public static readonly byte DT = 55;
 		/// <summary>
-		/// Filled on the first GetAspec call and reused afterwards. Null means it is not built yet.
+		/// Filled anew on each GetAspec call, so that it follows every change to the accounts.
 		/// </summary>
 		String[] aspecsAnums;
 
@@ -97,7 +97,7 @@ namespace draterel.data {
 			Tclog.D(tm, "x");
 			List<IDataob> dataobs = GetList(); // vector size is valid (!)
 			Account groupheaderAccount = null;
-			var groupheaderAsnums = new int[Account.MAXLEVEL];
+			var groupheaderAsnums = new int[Account.MAXLEVEL + 1];
 			int asg = 0;
 			// Walks in list order, so the set must be sorted. csg carries the last nonzero asg
 			// down to every following entry.
@@ -217,12 +217,10 @@ namespace draterel.data {
 		/// account gives null.
 		/// </summary>
 		public String GetAspec(int aspecType) {
-			if (aspecsAnums == null) {
-				aspecsAnums = new String[Account.aspec_dataoptions.Length];
-				foreach (Account account in GetList()) {
-					if (account.GetAspec() != Account.ASPEC_NOTHING) {
-						aspecsAnums[account.GetAspec()] = account.GetAnum(); // probably has no harm
-					}
+			aspecsAnums = new String[Account.aspec_dataoptions.Length];
+			foreach (Account account in GetList()) {
+				if (account.GetAspec() != Account.ASPEC_NOTHING) {
+					aspecsAnums[account.GetAspec()] = account.GetAnum(); // probably has no harm
 				}
 			}
 			return aspecsAnums[aspecType];

@@ -244,7 +244,8 @@ public class BackstoreSet : BaseDataobSet, IDataobSet {
     string bid=GetNextBid();
     if(Tcfile.Zipdb(bid,path)) {
       Settings settings=CompanySet.GetInstance().GetSettings();
-      settings.SetSbloclast(Tcdate.GetDateNow());
+      // Only a backup into the local folder counts as the last local one.
+      if(path.Equals(AppConfig.bkDirStr)) settings.SetSbloclast(Tcdate.GetDateNow());
       settings.Save();
       // update all
       Populate();

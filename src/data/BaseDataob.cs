@@ -136,7 +136,7 @@ namespace draterel.data
                 Tclog.E(TAG, "line too short: " + line);
                 ErrorAdd(99);
             }
-            if (line[0] != linetag[dotype])
+            if (line.Length > 0 && line[0] != linetag[dotype])
             {
                 Tclog.E(TAG, "wrong type: " + line);
                 ErrorAdd(99);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using draterel.activity;
@@ -482,6 +483,8 @@ namespace draterel.data
             Tclog.D(mytag, "wrote 1 lines to "+settings.GetSettingFileName());
         }
 
+        // Save threads may run at the same time; one writer at a time keeps the file whole.
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void SaveFileCompanySet()
         {
             String mytag = TAG + "/saveFileCompanySet";
@@ -502,6 +505,7 @@ namespace draterel.data
             Tclog.D(mytag, "wrote "+list.Count+" lines to "+tphraseSet.GetPhraseSetFileName());
         }
     
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void SaveFileCompany(Company company)
         {
             String mytag = TAG + "/saveFileCompany";
@@ -670,9 +674,10 @@ namespace draterel.data
                 ParseLine(company, list[i]);
             }
             // The last line is the stored hash, so the hash covers every line before it;
-            // Substring(2) strips the "h " prefix that SaveFileCompany writes.
-            string filehash = Tcfile.GenerateFileHash(list.GetRange(0, list.Count-1));
-            string fhash = list[list.Count-1].Substring(2);
+            // Substring(2) strips the "h " prefix that SaveFileCompany writes. A missing or empty
+            // file has no hash line, which counts as a hash error.
+            string filehash = Tcfile.GenerateFileHash(list.GetRange(0, Math.Max(list.Count-1, 0)));
+            string fhash = list.Count > 0 ? list[list.Count-1].Substring(2) : "";
             if (!filehash.Equals(fhash))
             {
                 Tclog.D(mytag, "hash error");

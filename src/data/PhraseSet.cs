@@ -89,9 +89,8 @@ namespace draterel.data
                 if (phrase != null)
                 {
                     string value = field.GetValue();
-                    // Capitalises the first letter. An empty value makes Substring throw, and the
-                    // catch then ends the whole loop, so the remaining phrases get no povalue.
-                    phrase.SetPovalue(value.Substring(0, 1).ToUpper() + value.Substring(1));
+                    // Capitalises the first letter; an empty value stays empty.
+                    phrase.SetPovalue(value.Length == 0 ? value : value.Substring(0, 1).ToUpper() + value.Substring(1));
                 }
             }
         }

@@ -25,9 +25,8 @@ namespace draterel.data
         }
 
         /// <summary>
-        /// map.Add throws ArgumentException on a key already present. Appended objects keep the
-        /// index they had in the source set, which matches their position here only when this set
-        /// was empty.
+        /// map.Add throws ArgumentException on a key already present. Appended objects are
+        /// renumbered to their positions here.
         /// </summary>
         public void PutAll(Tcset tcset)
         {
@@ -36,6 +35,7 @@ namespace draterel.data
             {
                 map.Add(kvp.Key, kvp.Value);
             }
+            Reindex();
         }
 
         public void SetReverseOrder(bool b)
@@ -313,12 +313,11 @@ namespace draterel.data
 
         private IDataob FindNext(string key)
         {
-            var mkey = "";
+            var mkey = key;
             IDataob ndataob = null;
             for (int i = 0; i < list.Count; i++)
             {
-                ndataob = (IDataob)list[i];
-                if (Compare(ndataob.GetMapKey(), mkey) > 0) { break; }
+                if (Compare(((IDataob)list[i]).GetMapKey(), mkey) > 0) { ndataob = (IDataob)list[i]; break; }
             }
             if (ndataob == null)
             {
@@ -345,12 +344,11 @@ namespace draterel.data
 
         private IDataob FindPrev(string key)
         {
-            var mkey = "";
+            var mkey = key;
             IDataob ndataob = null;
-            for (int i = (list.Count - 1); i > 0; i--)
+            for (int i = (list.Count - 1); i >= 0; i--)
             {
-                ndataob = (IDataob)GetList()[i];
-                if (Compare(ndataob.GetMapKey(), mkey) < 0) { break; }
+                if (Compare(((IDataob)GetList()[i]).GetMapKey(), mkey) < 0) { ndataob = (IDataob)GetList()[i]; break; }
             }
             if (ndataob == null)
             {

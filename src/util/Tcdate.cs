@@ -143,7 +143,7 @@ namespace draterel.util
             catch (Exception)
             {
                 Tclog.D(TAG2, "illegal DateTime y=" + year.ToString() + " m=" + month112.ToString() + " d=" + day.ToString());
-                return DateTime.Now;
+                return DateTime.MinValue;
             }
         }
 
@@ -254,6 +254,7 @@ namespace draterel.util
                             return new DateTime(yyyy, mm, GetLastDayOfMonth(new DateTime(yyyy, mm, 1)));
                     }
                 }
+                return new DateTime(yyyy, mm, dd);
             }
             catch (Exception)
             {

@@ -95,7 +95,7 @@ namespace draterel.util
             return lines2;
         }
 
-        public static void WriteLines(String fpath, List<String> lines, bool append)
+        public static bool WriteLines(String fpath, List<String> lines, bool append)
         {
             string TAG2 = TAG + "/WriteLines";
             Tclog.D(TAG2, "fpath=" + fpath + " count=" + lines.Count);
@@ -113,7 +113,9 @@ namespace draterel.util
             catch (Exception e)
             {
                 Tclog.E(TAG2, "Write failed " + fpath, e);
+                return false;
             }
+            return true;
         }
 
         /* operations of write string */
@@ -176,7 +178,7 @@ namespace draterel.util
 
         /* encrypt handle functions */
 
-        private static void WriteFileEncrypted(String fpath, List<String> lines)
+        private static bool WriteFileEncrypted(String fpath, List<String> lines)
         {
             string TAG2 = TAG + "/WriteFileEncrypted";
             Tclog.D(TAG2, "fpath=" + fpath + " count=" + lines.Count);
@@ -197,7 +199,9 @@ namespace draterel.util
             catch (Exception e)
             {
                 Tclog.E(TAG2, "Write failed " + fpath, e);
+                return false;
             }
+            return true;
         }
         
         private static List<String> ReadFileEncrypted(String fpath)
@@ -312,15 +316,20 @@ namespace draterel.util
             {
                 if (fpath.EndsWith(".dat"))
                 {
+                    bool written;
                     if (Path.GetFileName(fpath).StartsWith("update-"))
                     {
-                        WriteLines(GetEncPath(fpath), GetLinesEncrypted(ReadLines(fpath)), false);
+                        written = WriteLines(GetEncPath(fpath), GetLinesEncrypted(ReadLines(fpath)), false);
                     }
                     else
                     {
-                        WriteFileEncrypted(GetEncPath(fpath), ReadLines(fpath));
+                        written = WriteFileEncrypted(GetEncPath(fpath), ReadLines(fpath));
                     }
-                    Del(fpath);
+                    // The plain file goes only once its encrypted copy is written.
+                    if (written)
+                    {
+                        Del(fpath);
+                    }
                 }
             }
             Tclog.D(TAG2, "-");
@@ -335,15 +344,20 @@ namespace draterel.util
             {
                 if (fpath.EndsWith(".enc"))
                 {
+                    bool written;
                     if (Path.GetFileName(fpath).StartsWith("update-"))
                     {
-                        WriteLines(GetDatPath(fpath), GetLinesDecrypted(ReadLines(fpath)), false);
+                        written = WriteLines(GetDatPath(fpath), GetLinesDecrypted(ReadLines(fpath)), false);
                     }
                     else
                     {
-                        WriteLines(GetDatPath(fpath), ReadFileEncrypted(GetEncPath(fpath)), false);
+                        written = WriteLines(GetDatPath(fpath), ReadFileEncrypted(GetEncPath(fpath)), false);
                     }
-                    Del(fpath);
+                    // The encrypted file goes only once its plain copy is written.
+                    if (written)
+                    {
+                        Del(fpath);
+                    }
                 }
             }
             Tclog.D(TAG2, "-");
@@ -485,7 +499,7 @@ namespace draterel.util
                 {
                     baseDir += Path.DirectorySeparatorChar;
                 }
-                ZipArchive archive = new ZipArchive(File.OpenRead(zippath));
+                using ZipArchive archive = new ZipArchive(File.OpenRead(zippath));
                 foreach (ZipArchiveEntry entry in archive.Entries)
                 {
                     if (!emg && entry.Name.StartsWith("settings."))

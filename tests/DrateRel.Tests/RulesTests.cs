@@ -56,4 +56,70 @@ public class RulesTests
     Assert.False(back.IsModified(rparam));
     Assert.True(back.IsModified(company.GetRparamSet().Get(Rparam.GetMapKey(Rparam.RID_BSHEET))));
   }
+
+  [Fact]
+  public void AccountLinesTakeAFirstHeaderWithNoLevelADeepestHeaderAndABlankLine()
+  {
+    App.Start();
+    Company company = CompanySet.GetActiveCompany();
+    Account.InitPopulation(company);
+    var header = new Account(company);
+    header.ParseDataLine("a tG|nBalance sheet");
+    Assert.Equal(1, header.GetAlevel());
+
+    var blank = new Account(company);
+    blank.ParseDataLine("");
+    Assert.True(blank.IsError());
+
+    AccountSet set = company.GetAccountSet().GetCopy();
+    var deepest = new Account(company);
+    deepest.ParseDataLine("a i99999|tG|l" + Account.MAXLEVEL + "|nDeepest");
+    set.Insert(deepest);
+    set.SetDerivedFields();
+    Assert.Equal(Account.MAXLEVEL, set.GetAccount(deepest.GetMapKey()).GetAlevel());
+  }
+
+  [Fact]
+  public void AspecFollowsAChartCopiedFromAnotherSet()
+  {
+    App.Start();
+    Company company = CompanySet.GetActiveCompany();
+    AccountSet set = company.GetAccountSet().GetCopy();
+    string sigma = set.GetAspec(Account.ASPEC_SIGMA);
+    AccountSet other = set.GetCopy();
+    foreach (Account a in other.GetList())
+      if (a.GetAspec() == Account.ASPEC_SIGMA)
+        a.SetAspec(Account.ASPEC_NOTHING);
+    Account moved = other.GetList().Cast<Account>().First(a => a.IsTypeAccount() && a.GetAnum() != sigma);
+    moved.SetAspec(Account.ASPEC_SIGMA);
+
+    set.Replace(other, company);
+    Assert.Equal(moved.GetAnum(), set.GetAspec(Account.ASPEC_SIGMA));
+  }
+
+  [Fact]
+  public void TcsetStepsFromAKeyNotInTheSetAndAfterPutAll()
+  {
+    static Company C(int cid, int cyear)
+    {
+      var c = new Company();
+      c.SetCid(cid);
+      c.SetCyear(cyear);
+      return c;
+    }
+    var set = new Tcset();
+    set.PutPop(C(0, 2024));
+    set.PutPop(C(0, 2026));
+    string between = C(0, 2025).GetMapKey();
+    Assert.Equal(C(0, 2026).GetMapKey(), set.Fwd(between).GetMapKey());
+    Assert.Equal(C(0, 2024).GetMapKey(), set.Bwd(between).GetMapKey());
+
+    var more = new Tcset();
+    more.PutPop(C(1, 2024));
+    set.PutAll(more);
+    IDataob added = set.Get(C(1, 2024).GetMapKey());
+    Assert.True(set.IsLast(added));
+    Assert.False(set.IsFirst(added));
+    Assert.Same(added, set.Fwd(C(0, 2026).GetMapKey()));
+  }
 }

@@ -72,6 +72,34 @@ public class Screens2Tests
   }
 
   [Fact]
+  public void PickingACompanyWhoseDataFileIsGoneGivesADataError()
+  {
+    App.Open();
+    string demo = Active.GetMapKey();
+    Company other = CompanySet.GetInstance().GetList().Cast<Company>().Last(c => c.GetMapKey() != demo);
+    string file = other.GetDataFileName();
+    File.Move(file, file + ".keep");
+    try
+    {
+      other.DelPopulation();
+      App.Post("cid");
+      App.Post("row-" + IndexOf(other.GetMapKey()));
+      Assert.Equal(other.GetMapKey(), Active.GetMapKey());
+      Assert.Contains(S.Get("dataerror"), App.Open());
+    }
+    finally
+    {
+      CompanySet.GetInstance().ClearErrorMessage();
+      File.Move(file + ".keep", file, true);
+      App.Open();
+      App.Post("cid");
+      App.Post("row-" + IndexOf(demo));
+      other.DelPopulation();
+    }
+    Assert.Equal(demo, Active.GetMapKey());
+  }
+
+  [Fact]
   public void CompanyScreenBrowsesAndSavesPickedFormatsButNoEmptyName()
   {
     App.Open();
@@ -447,6 +475,9 @@ public class Screens2Tests
     Assert.Equal(all.Count(v => v.GetVnum() <= 5), Count(page, listed));
     page = App.Post("fgo", Filter("fvdate", "3-15"));
     Assert.Equal(all.Count(v => v.GetVdate() <= new DateTime(year, 3, 15)), Count(page, listed));
+    // A day the month lacks is no date, so the date filter is dropped.
+    page = App.Post("fgo", Filter("fvdate", "2-30"));
+    Assert.Equal("", App.Field("fvdate"));
     page = App.Post("fgo", Filter("fvnote", "invoice"));
     Assert.Equal(all.Count(v => v.GetVnote().ToLower().Contains("invoice")
       || v.GetEntrySet().GetList().Cast<Entry>().Any(e => e.GetEnoteSearch().ToLower().Contains("invoice"))), Count(page, listed));

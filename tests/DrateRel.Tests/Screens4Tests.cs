@@ -314,6 +314,40 @@ public class Screens4Tests
     Assert.Contains(hed, App.Open());
   }
 
+  [Fact]
+  public void EncryptionOnAndOffKeepsAFileWhoseOtherFormCannotBeWritten()
+  {
+    var others = CompanySet.GetInstance().GetList().Cast<Company>()
+      .Where(c => c != CompanySet.GetActiveCompany()).Select(c => c.GetDataFileName()).ToList();
+    string x = others[0], y = others[1];
+    string[] xlines = File.ReadAllLines(x), ylines = File.ReadAllLines(y);
+    string xenc = Path.ChangeExtension(x, ".enc"), yenc = Path.ChangeExtension(y, ".enc");
+    try
+    {
+      // a folder in the way of the other form makes that write fail
+      Directory.CreateDirectory(xenc);
+      SaveSettings(("sencrypt", "\u2713"));
+      Directory.Delete(xenc);
+      Assert.Equal(xlines, File.ReadAllLines(x));
+      Assert.True(File.Exists(yenc));
+
+      Directory.CreateDirectory(y);
+      SaveSettings(("sencrypt", "-"));
+      Directory.Delete(y);
+      Assert.True(File.Exists(yenc));
+    }
+    finally
+    {
+      if (Directory.Exists(xenc)) Directory.Delete(xenc);
+      if (Directory.Exists(y)) Directory.Delete(y);
+      SaveSettings(("sencrypt", "\u2713"));
+      SaveSettings(("sencrypt", "-"));
+    }
+    Assert.Empty(Directory.GetFiles(AppConfig.dbDirStr, "*.enc"));
+    Assert.Equal(xlines, File.ReadAllLines(x));
+    Assert.Equal(ylines, File.ReadAllLines(y));
+  }
+
   static string BodyBackground(string page)
   {
     return Regex.Match(page, "body \\{[^}]*?background-color: ([^;]+);").Groups[1].Value;
