@@ -76,10 +76,9 @@ namespace draterel.activity
         SetResponse(httpResp, this);
         return true;
       }
-      string hashspassw = Tcfile.GeneratePasswordHash(spassw);
       Settings settings = CompanySet.GetInstance().GetSettings();
       // Only hashes are compared.
-      if (!hashspassw.Equals(settings.GetSpassw()))
+      if (!Tcfile.IsPasswordHash(spassw, settings.GetSpassw()))
       {
         Thread.Sleep(10000);
         AddError(["#failed"]);

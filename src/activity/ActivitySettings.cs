@@ -187,7 +187,7 @@ namespace draterel.activity
       else
       {
         Tclog.D(meth, "passw changed");
-        se.SetSpassw(Tcfile.GeneratePasswordHash(spassw1));
+        se.SetSpassw(Tcfile.GenerateSaltedPasswordHash(spassw1));
         AddInfo("#lspassw", "#set");
       }
 

@@ -660,6 +660,32 @@ namespace draterel.util
             return ret;
         }
 
+        /// <summary>
+        /// A password is stored as "p2$salt$hash": PBKDF2-SHA256 over a random salt, so equal
+        /// passwords give different hashes and each guess costs many rounds.
+        /// </summary>
+        public static string GenerateSaltedPasswordHash(string input)
+        {
+            byte[] salt = RandomNumberGenerator.GetBytes(16);
+            return "p2$" + System.Convert.ToBase64String(salt) + "$"
+                + System.Convert.ToBase64String(Rfc2898DeriveBytes.Pbkdf2(input, salt, 100000, HashAlgorithmName.SHA256, 32));
+        }
+
+        /// <summary>
+        /// Checks a password against a stored hash, also one stored by GeneratePasswordHash before
+        /// salted hashes.
+        /// </summary>
+        public static bool IsPasswordHash(string input, string stored)
+        {
+            string[] parts = stored.Split('$');
+            if (parts.Length != 3)
+            {
+                return GeneratePasswordHash(input).Equals(stored);
+            }
+            byte[] hash = Rfc2898DeriveBytes.Pbkdf2(input, System.Convert.FromBase64String(parts[1]), 100000, HashAlgorithmName.SHA256, 32);
+            return CryptographicOperations.FixedTimeEquals(hash, System.Convert.FromBase64String(parts[2]));
+        }
+
         public static string GenerateFileHash(List<string> lines)
         {
             StringBuilder sb = new StringBuilder();

@@ -216,6 +216,10 @@ public class Screens4Tests
         App.Post("acmaintenance");
         App.Post("acsettings");
       }
+      // a salted hash: the same password again is stored another way
+      string first = Se().GetSpassw();
+      App.Post("bbsave", ("spassw1", "abc1"), ("spassw2", "abc1"));
+      Assert.NotEqual(first, Se().GetSpassw());
       App.Post("bbsave", ("spassw1", ""), ("spassw2", ""));
       Assert.False(Se().IsPassw());
       App.Open();
