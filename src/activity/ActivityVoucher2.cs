@@ -149,7 +149,7 @@ namespace draterel.activity
         // Voucher ui2
         Voucher ui2currVoucher;
         /// <summary>
-        /// Set by entry edits and cleared whenever the voucher list is rebuilt. It switches the
+        /// Set by entry edits and cleared whenever RebuildVoucherList runs. It switches the
         /// back band between save/cancel and the normal buttons.
         /// </summary>
         bool ui2modified;
@@ -447,10 +447,10 @@ namespace draterel.activity
                         return true;
                     }
                     Tclog.D(TAGX, "from " + coFrom.GetMapKey() + " to " + coToCurr.GetMapKey());
-                    // The source company is loaded before its accounts are checked against the
-                    // target's vouchers.
+                    // The source company is loaded before the accounts of its vouchers are checked
+                    // against the target's accounts.
                     CompanySet.GetInstance().PopulateCompany(coFrom);
-                    string anum = coFrom.GetAccountSet().CheckEntryAnums(coToCurr.GetVoucherSet());
+                    string anum = coToCurr.GetAccountSet().CheckEntryAnums(coFrom.GetVoucherSet());
                     // A non-null result is an account number, which is reported and blocks the
                     // whole copy.
                     if (anum != null)
@@ -593,7 +593,7 @@ namespace draterel.activity
                 Voucher currVoucher = (Voucher)GetCurrob();
                 // Moving to another voucher saves the current one first. A row of the same voucher
                 // only applies the form.
-                if (clickVoucher != currVoucher)
+                if (!clickVoucher.GetMapKey().Equals(currVoucher.GetMapKey()))
                 {
                     SaveOnVoucherChange(httpReq, httpResp);
                 }
@@ -944,10 +944,11 @@ namespace draterel.activity
                 Voucher vobj = null;
                 bool currFound = false;
                 // With a filter on, the list is rebuilt on every render so it follows edits made
-                // since the filter was applied.
+                // since the filter was applied. The modified state of the save band is kept.
                 if (currFilter.IsFilterOn())
                 {
-                    Rebuild();
+                    RebuildItemList(itemList, currFilter, GetCurrset());
+                    RebuildEntryList();
                 }
                 foreach (IDataob ob in itemList)
                 {
@@ -1099,18 +1100,18 @@ namespace draterel.activity
 
             Entry currentEntry = cube.GetCurrEntry(); // can be null
 
-            Tclog.D(TAGX, "currentVoucher=" + cube.GetMapKey() + " currentEntry=" + currentEntry.GetMapKey());
+            Tclog.D(TAGX, "currentVoucher=" + cube.GetMapKey() + " currentEntry=" + currentEntry?.GetMapKey());
 
             // The copy is taken before ViewToModel writes into the entry, so a validation error
             // can restore the entry instead of leaving it half updated.
-            Entry beforeEntry = (Entry)currentEntry.GetCopy(); // need to restore if error
+            Entry beforeEntry = (Entry)currentEntry?.GetCopy(); // need to restore if error
 
             ViewToModel(httpReq);
 
             if (IsError()) // validate found error
             {
                 Tclog.D(TAGX, "Error found");
-                currentEntry.SetFrom(beforeEntry);
+                currentEntry?.SetFrom(beforeEntry);
                 return;
             }
 

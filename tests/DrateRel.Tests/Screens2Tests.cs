@@ -450,6 +450,70 @@ public class Screens2Tests
   }
 
   [Fact]
+  public void VoucherRowsOfTheEditedVoucherApplyTheFormWithoutSaving()
+  {
+    App.Open();
+    App.Post("acvoucher2");
+    App.Post("bbfst", Form());
+    Voucher first = (Voucher)Active.GetVoucherSet().Fst();
+    string note = first.GetVnote(), entries = Entries(first);
+
+    // a click on a row of the same voucher only applies the form
+    string page = App.Post("lrow-1", Form(("vnote", "Row click")));
+    Assert.DoesNotContain(S.GetSaved(), page);
+    Assert.Equal("Row click", App.Field("vnote"));
+    Assert.Equal(note, first.GetVnote());
+    App.Post("bbcancel", Form());
+    Assert.Equal(note, App.Field("vnote"));
+
+    // an empty row added before the current one goes on a refused save, which renumbers the rows;
+    // an entry accepted after that keeps the screen
+    App.Post("elpls-0", Form());
+    App.Post("elrow-2", Form());
+    page = App.Post("bbsave", Form(("eanum", "9999")));
+    Assert.Contains(S.GetMessage("#account", "9999", "#is", "#illegal"), page);
+    App.Post("eok", Form(("eanum", "1000")));
+    Assert.Equal("acvoucher2", App.Field("pg"));
+    App.Post("bbcancel", Form());
+    Assert.Equal(entries, Entries(first));
+  }
+
+  [Fact]
+  public void VouchersAreNotCopiedFromACompanyUsingAnAccountTheActiveOneLacks()
+  {
+    App.Open();
+    string demo = Active.GetMapKey();
+    Company target = CompanySet.GetInstance().GetList().Cast<Company>().First(c => c.GetCid() == 1);
+    App.Post("cid");
+    App.Post("row-" + IndexOf(target.GetMapKey()));
+    Assert.Equal(target.GetMapKey(), Active.GetMapKey());
+    AccountSet accounts = target.GetAccountSet();
+    Account sales = (Account)accounts.Get("3000");
+    accounts.Del("3000");
+    try
+    {
+      App.Post("acvoucher2");
+      string before = string.Join("; ", target.GetVoucherSet().GetList().Cast<Voucher>().Select(Entries));
+      App.Post("menu-2");
+      Assert.Equal("acscompany", App.Field("pg"));
+      var listed = CompanySet.GetInstance().GetList().FindAll(c => c.GetMapKey() != target.GetMapKey());
+      string page = App.Post("row-" + listed.FindIndex(c => c.GetMapKey() == demo));
+      Assert.Equal("acvoucher2", App.Field("pg"));
+      Assert.Contains(S.GetMessage("#anum", "3000", "#notfound", "#fromvouchers"), page);
+      Assert.Equal(before, string.Join("; ", target.GetVoucherSet().GetList().Cast<Voucher>().Select(Entries)));
+      App.Post("tbback", Form());
+    }
+    finally
+    {
+      accounts.Insert(sales);
+      App.Open();
+      App.Post("cid");
+      App.Post("row-" + IndexOf(demo));
+    }
+    Assert.Equal(demo, Active.GetMapKey());
+  }
+
+  [Fact]
   public void VoucherSearchFiltersJumpsYearsAndCopiesRecurringVoucher()
   {
     const string listed = "sbm('lpls-";
