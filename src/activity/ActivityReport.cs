@@ -652,7 +652,7 @@ namespace draterel.activity
                 // fits before it, that period ends the day before the report start. Example: Apr 1
                 // to Jun 30 gives indexes 4 and 6 and range 2; the comparison ends Mar 31 and
                 // starts Jan 1.
-                if (Tcdate.GetMonthInt112(sdate) > 1 && Tcdate.GetMonthInt112(edate) > 1 && (ix0 - range) > 0)
+                if (Tcdate.GetMonthInt112(sdate) > 1 && Tcdate.GetMonthInt112(edate) > 1 && (ix0 - range) > 1)
                 {
                     ctysdate = Tcdate.AddDateByDays(sdate, -1);
                     ctyedate = Tcdate.GetFirstDayOfMonth(Tcdate.AddDateByMonths(ctysdate, -range));

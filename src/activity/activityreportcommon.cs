@@ -63,12 +63,12 @@ public class ActivityReportCommon {
 		if (ac.Equals("bsave")) {
 			saveInProgress = true;
 			activityob.SetResponse(httpResp, (ITplCall)activityob);
+			saveInProgress = false;
 			String dirPath = Reportob.GetHtmlFpath();
 			System.IO.File.WriteAllText(dirPath, httpResp.GetResponse());
 			
 			draterel.util.Tcsystem.OpenFolder(AppConfig.repDirStr, dirPath);
 			
-			saveInProgress = false;
 			httpResp.Clear();
 			activityob.SetResponse(httpResp, (ITplCall)activityob);
 			

@@ -97,7 +97,8 @@ public class Group : Report, IReportob
         if (isComp)
         {
             Rparam rparam = GetRparam();
-            if (rparam.IsCtycomp())
+            // As in InitCompany, the previous-year comparison takes precedence.
+            if (rparam.IsCtycomp() && !rparam.IsRcomp())
             {
                 // The copy keeps the comparison dates from overwriting this report's own dates.
                 Rparam compRparam = (Rparam)rparam.GetCopy();

@@ -230,6 +230,12 @@ public class Screens3Tests
     Run("acr-incomest", ("rsdate", Year + "-03-01"), ("redate", Year + "-03-31"), ("rcomp", "1"));
     Assert.Contains(">" + (Year - 1) + "-03-01 - 03-31<", App.Page);
     Assert.Equal(dates, (PrevParam().GetRsdate(), PrevParam().GetRedate()));
+
+    // the comparison within the year: two months from February do not fit before it, so January is offered
+    App.Open();
+    App.Post("acr-incomest");
+    string cty = App.Post("cty-comp", ("rsdate", Year + "-02-01"), ("redate", Year + "-03-31"));
+    Assert.Contains("name=\"ctyisdate\" id=\"ctyisdate\" value=\"" + Year + "-01-01\"", cty);
   }
 
   [Fact]
