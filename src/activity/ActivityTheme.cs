@@ -258,7 +258,8 @@ namespace draterel.activity {
          if (Basesave(httpReq, httpResp)) { 
             ((Theme)GetDbDataob()).SetFrom(theme);
             CompanySet.GetInstance().GetThemeSet().Save();
-            PropagateThemeChange(theme);
+            // Only the theme in use changes the colours on screen.
+            if (theme.GetTid() == CompanySet.GetInstance().GetSettings().GetStid()) PropagateThemeChange(theme);
             themelist = CompanySet.GetInstance().GetThemeSet().GetMenuList();
             AddInfo(S.GetSaved()); }
          SetResponse(httpResp, this); return true;

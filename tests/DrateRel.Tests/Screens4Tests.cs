@@ -379,7 +379,10 @@ public class Screens4Tests
       Assert.Equal("Test theme", theme.GetTname());
       Assert.Equal(7, theme.GetTbcolor());
 
+      // saved but not in use: the pages keep the colours of the theme in use
       string row = Regex.Match(page, "pcmc\\('menu', '(\\d+)'\\)\">" + tid + " Test theme").Groups[1].Value;
+      Assert.Equal(oldBg, BodyBackground(App.Open()));
+      Maint("actheme");
       App.Post("menu-" + row);
       Assert.Equal(tid, Se().GetStid());
       string bg = BodyBackground(App.Open());
