@@ -503,7 +503,7 @@ namespace draterel.activity {
 
     public void AddInfoSmaller(params string[] sparams)
     {
-      var msg = S.GetMessage(sparams);
+      var msg = "<span style='font-size:60%;color:black;'>"+ S.GetMessage(sparams) + "</span>";
 
       foreach (string s in infoList)
       {
@@ -511,7 +511,7 @@ namespace draterel.activity {
           return;
       }
 
-      infoList.Add("<span style='font-size:60%;color:black;'>"+ msg + "</span>");
+      infoList.Add(msg);
     }
 
     public void AddError(params string[] sparams)

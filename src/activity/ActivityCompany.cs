@@ -320,7 +320,7 @@ namespace draterel.activity
     override public bool Back(HttpReq httpReq, HttpResp httpResp)
     {
       Tclog.D(TAG + "/Back", "v");
-      CompanySet.GetInstance().ActivateCompany((Company)GetCurrob());
+      CompanySet.GetInstance().ActivateCompany((Company)GetDbDataob());
       return base.Back(httpReq, httpResp);
     }
 

@@ -75,7 +75,7 @@ namespace draterel.activity
 	    }
             completed = true;
 	  }
-	  if (round > 10)
+	  if (!completed && round > 10)
 	  {
 	    Tclog.D(mytag, "timeout");
             AddError(["#failed"]);

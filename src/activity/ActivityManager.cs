@@ -155,7 +155,8 @@ namespace draterel.activity
          
          /// <summary>
          /// Puts the message and stack trace on the main screen's error list and forwards there.
-         /// Forward pushes main onto the stack.
+         /// Forward pushes main onto the stack. When the main screen failed while showing itself,
+         /// the message is the whole answer, since forwarding there would fail again.
          /// </summary>
          private static void ActivityError(IActivityob activity, HttpReq httpReq, HttpResp httpResp, Exception e) {
             StringBuilder bu = new StringBuilder();
@@ -163,6 +164,10 @@ namespace draterel.activity
             bu.Append("Check ").Append(AppConfig.TCWEBURL).Append(" / Versions and Issues<br><br>");
             bu.Append(activity.GetId()).Append(": ").Append(e.Message).Append("<br><br>");
             bu.Append(e.StackTrace);
+            if (activity.GetId().Equals("acmain") && ((ActivityBase)activity).IsAcS()) {
+                httpResp.Add(bu.ToString());
+                return;
+            }
             GetActivity("acmain")!.AddError(bu.ToString());
             Forward(activity.GetId(), httpReq, httpResp, new Caller("acmain", IActivityob.AC_S, null));
         }

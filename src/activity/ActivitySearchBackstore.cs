@@ -18,6 +18,7 @@ public class ActivitySearchBackstore : ActivityBase, IActivityob, ITplCall
     public const string ITEMID2 = "acsbackstore-data-item";
     private List<Backstore> itemList;
     private int itemix;
+    private bool isCloud;
 
     private string excludekey;
 
@@ -138,11 +139,11 @@ public class ActivitySearchBackstore : ActivityBase, IActivityob, ITplCall
             // The first header is rendered for device backups. A second header is emitted once,
             // before the first cloud entry, so grouping holds only when cloud entries follow
             // device entries in the set's order.
+            isCloud = false;
             sb.Append(ActivityManager.tplManager.GetTemplateResp(ITEMID1 + ".html", this));
-            bool isCloud = false;
             for (int i = 0; i < this.itemList.Count; i++)
             {
-                if (itemList[i].IsCloud() && !isCloud) { sb.Append(ActivityManager.tplManager.GetTemplateResp(ITEMID1 + ".html", this)); isCloud = true; }
+                if (itemList[i].IsCloud() && !isCloud) { isCloud = true; sb.Append(ActivityManager.tplManager.GetTemplateResp(ITEMID1 + ".html", this)); }
                 sb.Append(ActivityManager.tplManager.GetTemplateResp(ITEMID2 + ".html", this));
             }
             return sb.ToString();
@@ -172,9 +173,9 @@ public class ActivitySearchBackstore : ActivityBase, IActivityob, ITplCall
             }
             else if (param.Equals("item-hed"))
             {
-                // The first header renders while itemix is -1 (device). The later header sees
-                // itemix ≥ 0 (cloud).
-                if (this.itemix >= 0)
+                // The first header renders before any cloud entry (device), the later one at the
+                // first cloud entry (cloud).
+                if (isCloud)
                     return S.GetMessage(["#cloud", "#backup"]);
                 else
                     return S.GetMessage(["#device", "#backup"]);
