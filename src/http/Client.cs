@@ -32,7 +32,7 @@ internal class Client
     tcpReq = new TcpReq();
     Tclog.D(myname, "- id="+clientId.ToString());
   }
-  public async void Do()
+  public async Task Do()
   {
     var myname = TAG+"/Do";
     clientCounter++;
@@ -41,7 +41,7 @@ internal class Client
     var buffer = new byte[8192]; // 8k
     var connectionClosed = false;
     // Reads until TcpReq reports a complete request. A read of zero bytes means the peer closed
-    // first, and then nothing is answered.
+    // first, and then nothing is answered and the stream is disposed.
     do
     {
       var bytesRead = await networkStream.ReadAsync(buffer);
@@ -51,26 +51,27 @@ internal class Client
         connectionClosed = true;
         break;
       }
-      tcpReq.Add(buffer);
+      tcpReq.Add(buffer[..bytesRead]);
     }
     while(!tcpReq.IsReady());
     if(!connectionClosed)
     {
       try 
       {
-        ProcessReq();
+        await ProcessReq();
       }
       catch(Exception ex)
       {
         Tclog.E(myname, "ProcessReq failed", ex);
       }
     }
+    networkStream.Dispose();
 
     clientCounter--;
     Tclog.D(myname, "- id="+clientId.ToString()
       +" count="+clientCounter.ToString());
   }
-  private async void ProcessReqError()
+  private async Task ProcessReqError()
   {
     var myname = TAG+"/ProcessReqError";
     Tclog.D(myname, "v id="+clientId.ToString());
@@ -103,7 +104,7 @@ internal class Client
 
     Tclog.D(myname, "- id="+clientId.ToString());
   }
-  private async void ProcessReq()
+  private async Task ProcessReq()
   {
     var myname = TAG+"/ProcessReq";
       
@@ -115,10 +116,11 @@ internal class Client
     if(httpReq.GetReqType() == 0) // nop
     {
       Tclog.D(myname, "nop found");
+      await ProcessReqError();
     }
     else if(httpReq.GetReqType() == 9) // error
     {
-      ProcessReqError();
+      await ProcessReqError();
       return;
     }
     else // tpl || res
@@ -160,7 +162,7 @@ internal class Client
             if(!fileName.StartsWith(imgDir, StringComparison.OrdinalIgnoreCase))
             {
               Tclog.E(myname, "img outside image folder "+fileName);
-              ProcessReqError();
+              await ProcessReqError();
               return;
             }
             if(File.Exists(fileName))
@@ -172,14 +174,14 @@ internal class Client
             else
             {
               Tclog.E(myname, "img not found "+fileName);
-              ProcessReqError();              
+              await ProcessReqError();              
               return;
             }
           }
           catch(Exception ex)
           {
             Tclog.D(myname, "img read failed "+ex.Message);
-            ProcessReqError();            
+            await ProcessReqError();            
             return;
           }
         }
@@ -192,7 +194,7 @@ internal class Client
           if(responseString == null)
           {
             Tclog.D(myname, "not content "+httpReq.GetFileName());
-            ProcessReqError();
+            await ProcessReqError();
             return;
           }
           Tclog.T(myname, "res content="+responseString);
@@ -204,6 +206,7 @@ internal class Client
       if(contentBytes == null)
       {
         Tclog.D(myname, "no content");
+        await ProcessReqError();
         return;
       }
       var header = String.Format(

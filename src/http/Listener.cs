@@ -99,8 +99,8 @@ internal class Listener
         var client = new Client(socket);
         Tclog.D(myname, "calling StartNew");
 
-        // Do is async void, so this task completes when Do reaches its first pending await, not
-        // when the response has been sent.
+        // StartNew does not unwrap the Task that Do returns, so this task completes when Do reaches
+        // its first pending await, not when the response has been sent.
         await Task.Factory.StartNew(client.Do);
         Tclog.D(myname, "StartNew returned");
       }

@@ -27,8 +27,7 @@ namespace draterel.http
         {
             string tag = TAG + "/Add";
             Tclog.D(tag, "v");
-            // The whole buffer is decoded, so unused zero bytes become '\0' characters; GetHttpReq
-            // trims them from what it logs.
+            // Client passes only the bytes it read, so no unused zero bytes are decoded.
             string str = Encoding.Default.GetString(buffer);
             Tclog.T(tag, "s=" + str);
             reqBuilder.Append(str);
@@ -111,13 +110,13 @@ namespace draterel.http
                 if (item.StartsWith("GET "))
                 {
                     Tclog.D(tag, "got get line=" + item2);
-                    httpReq = new HttpReq(item, HttpReq.METHOD_GET);
+                    httpReq = new HttpReq(item2, HttpReq.METHOD_GET);
                 }
                 else if (IsParamLine(item))
                 {
                     Tclog.D(tag, "got post line=" + item2);
                     Tclog.D(tag, "");
-                    httpReq = new HttpReq(item, HttpReq.METHOD_POST);
+                    httpReq = new HttpReq(item2, HttpReq.METHOD_POST);
                 }
             }
             Tclog.D(tag, "-");

@@ -1,9 +1,12 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using draterel.activity;
 using draterel.data;
 
 namespace DrateRel.Tests;
 
-/// <summary>The rules the start and every screen rest on: strings, flags, characters, report parameters.</summary>
+/// <summary>The rules the start and every screen rest on: strings, flags, characters, report parameters, the server's requests.</summary>
 public class RulesTests
 {
   [Fact]
@@ -121,5 +124,34 @@ public class RulesTests
     Assert.True(set.IsLast(added));
     Assert.False(set.IsFirst(added));
     Assert.Same(added, set.Fwd(C(0, 2026).GetMapKey()));
+  }
+
+  /// <summary>Writes the pieces to the server a moment apart, ends sending, and reads the answer up to the close.</summary>
+  static string Raw(params string[] pieces)
+  {
+    var uri = new Uri(Netapp.GetListeningInfo());
+    using var tcp = new TcpClient(uri.Host, uri.Port) { ReceiveTimeout = 10000 };
+    var stream = tcp.GetStream();
+    foreach (var piece in pieces)
+    {
+      stream.Write(Encoding.ASCII.GetBytes(piece));
+      stream.Flush();
+      Thread.Sleep(200);
+    }
+    tcp.Client.Shutdown(SocketShutdown.Send);
+    return new StreamReader(stream).ReadToEnd();
+  }
+
+  [Fact]
+  public void ServerReadsARequestInPiecesAndAnswersOrClosesEveryOther()
+  {
+    App.Open();
+    string body = "wf=" + WebUtility.UrlEncode("pg=" + App.Field("pg") + "&ac=acmaintenance&st=" + App.Field("st") + "&pt=" + App.Field("pt")) + "&rq=eof";
+    int cut = body.IndexOf("acmaint") + 4;
+    App.Page = Raw("POST /tcrq HTTP/1.1\r\nHost: 127.0.0.1\r\nContent-Length: " + body.Length + "\r\n\r\n" + body[..cut], body[cut..]);
+    Assert.Equal("acmaintenance", App.Field("pg"));
+
+    Assert.StartsWith("HTTP/1.1 401", Raw("GET /tpl/nosuch HTTP/1.1\r\nHost: 127.0.0.1\r\n\r\n"));
+    Assert.Equal("", Raw("POST /tcrq HTTP/1.1\r\n"));
   }
 }
