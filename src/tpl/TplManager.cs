@@ -54,8 +54,8 @@ namespace draterel.tpl
     Add(Path.GetFileName(info));
    }
 
-   // An include copies its target's current text. Whether that target's own includes have been
-   // expanded yet depends on dictionary order.
+   // An include first expands its target's own includes and then copies its text, so the
+   // dictionary order does not matter.
    foreach (KeyValuePair<string, TplScanner> pair in tplScanners)
    {
     pair.Value.ProcessIncludeRefs();

@@ -12,6 +12,7 @@ namespace draterel.tpl
   private string tplstring;
   private List<SubPoint> subPoints;
   private readonly TplManager tplManager;
+  private bool including;
 
   public TplScanner(TplManager tplManager, string tplname, char[] tplchars)
   {
@@ -98,6 +99,11 @@ namespace draterel.tpl
   {
    string mytag = TAG + "/ProcessIncludeRefs";
    Tclog.T(mytag, "v");
+   if (including) // an include cycle: this template's text is copied as it stands
+   {
+    return;
+   }
+   including = true;
    var sb = new StringBuilder();
    foreach (SubPoint point in subPoints) //--- RESOURCE REF
     if (point.name.StartsWith("inc."))
@@ -108,6 +114,7 @@ namespace draterel.tpl
      TplScanner refTplScanner = tplManager.GetTplScanner(point.name.Substring(4));
      if (refTplScanner != null)
      {
+      refTplScanner.ProcessIncludeRefs();
       if (point.name.EndsWith(".js"))
       {
        sb.Append("<script>");
@@ -139,6 +146,7 @@ namespace draterel.tpl
    Tclog.T(mytag, "sb=" + sb.ToString());
    tplstring = sb.ToString();
    Scan(tplstring.ToCharArray());
+   including = false;
    Tclog.T(mytag, "-");
   }
 

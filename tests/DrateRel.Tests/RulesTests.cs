@@ -6,7 +6,7 @@ using draterel.data;
 
 namespace DrateRel.Tests;
 
-/// <summary>The rules the start and every screen rest on: strings, flags, characters, report parameters, the server's requests.</summary>
+/// <summary>The rules the start and every screen rest on: strings, flags, characters, report parameters, the server's requests and templates.</summary>
 public class RulesTests
 {
   [Fact]
@@ -153,5 +153,28 @@ public class RulesTests
 
     Assert.StartsWith("HTTP/1.1 401", Raw("GET /tpl/nosuch HTTP/1.1\r\nHost: 127.0.0.1\r\n\r\n"));
     Assert.Equal("", Raw("POST /tcrq HTTP/1.1\r\n"));
+  }
+
+  [Fact]
+  public void IncludedTemplateBringsItsOwnIncludes()
+  {
+    App.Start();
+    var files = Enumerable.Range(1, 4).Select(i => Path.Combine(AppConfig.tplDirStr, "nest" + i + ".css")).ToArray();
+    try
+    {
+      for (int i = 0; i < 3; i++)
+        File.WriteAllText(files[i], "/* " + i + " */ ${inc.nest" + (i + 2) + ".css}");
+      File.WriteAllText(files[3], "p { color: red; }");
+      ActivityManager.tplManager.Reparse();
+      string css = Raw("GET /tpl/nest1.css HTTP/1.1\r\nHost: 127.0.0.1\r\n\r\n");
+      Assert.Contains("color: red", css);
+      Assert.DoesNotContain("not ready", css);
+    }
+    finally
+    {
+      foreach (var f in files)
+        File.Delete(f);
+      ActivityManager.tplManager.Reparse();
+    }
   }
 }
