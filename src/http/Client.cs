@@ -35,7 +35,7 @@ internal class Client
   public async Task Do()
   {
     var myname = TAG+"/Do";
-    clientCounter++;
+    Interlocked.Increment(ref clientCounter);
     Tclog.D(myname, "v id="+clientId.ToString()+" count="+clientCounter.ToString());
       
     var buffer = new byte[8192]; // 8k
@@ -67,7 +67,7 @@ internal class Client
     }
     networkStream.Dispose();
 
-    clientCounter--;
+    Interlocked.Decrement(ref clientCounter);
     Tclog.D(myname, "- id="+clientId.ToString()
       +" count="+clientCounter.ToString());
   }

@@ -18,9 +18,9 @@ namespace draterel.http
 
 		private int reqType;
 		/// <summary>
-		/// Static, so it is shared by all instances and overwritten by every Parse.
+		/// Set by Parse for this request.
 		/// </summary>
-		public static bool isFileReq;
+		public bool isFileReq;
 		public const int TYPE_NOP = 0;
 		public const int TYPE_CTRL = 1;
 		public const int TYPE_IMG = 2;

@@ -43,7 +43,7 @@ namespace draterel.tpl
    int prevStartIndex = 0;
    // had problem indexOf so try our own
    for (int ii = 0; ii < tplchars.Length; ii++)
-    if (tplchars[ii] == '$' && tplchars[ii + 1] == '{')
+    if (tplchars[ii] == '$' && ii + 1 < tplchars.Length && tplchars[ii + 1] == '{')
     {
      if (prevStartIndex < ii)
      {
@@ -52,16 +52,16 @@ namespace draterel.tpl
       subPoints.Add(new SubPoint("", prevStartIndex, ii - prevStartIndex));
      }
 
-     if (tplchars[ii + 2] == '/' && tplchars[ii + 3] == '*')
+     if (ii + 3 < tplchars.Length && tplchars[ii + 2] == '/' && tplchars[ii + 3] == '*')
      {
       int startIndex = ii;
       ii += 4;
-      while (tplchars[ii] != '*' || tplchars[ii + 1] != '/' || tplchars[ii + 2] != '}')
+      while (ii + 2 < tplchars.Length && (tplchars[ii] != '*' || tplchars[ii + 1] != '/' || tplchars[ii + 2] != '}'))
       {
        ii++;
       }
 
-      ii += 3;
+      ii = Math.Min(ii + 3, tplchars.Length);
       int endIndex = ii;
       subPoints.Add(new SubPoint("//", startIndex, endIndex - startIndex));
       prevStartIndex = endIndex; // inside comment is not kept
@@ -71,12 +71,12 @@ namespace draterel.tpl
       int startIndex = ii;
       ii += 2;
       var name = new StringBuilder();
-      while (tplchars[ii] != '}')
+      while (ii < tplchars.Length && tplchars[ii] != '}')
       {
        name.Append(tplchars[ii++]);
       }
 
-      int endIndex = ii + 1;
+      int endIndex = Math.Min(ii + 1, tplchars.Length);
 
       subPoints.Add(new SubPoint(name.ToString(), startIndex, endIndex - startIndex));
       prevStartIndex = endIndex;
