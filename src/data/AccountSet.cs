@@ -5,10 +5,6 @@ using System.Text;
 namespace draterel.data {
 	public class AccountSet : BaseDataobSet, IDataobSet {
 		public static readonly byte DT = 55;
-		/// <summary>
-		/// Filled anew on each GetAspec call, so that it follows every change to the accounts.
-		/// </summary>
-		String[] aspecsAnums;
 
 		// constructors
 
@@ -217,7 +213,8 @@ namespace draterel.data {
 		/// account gives null.
 		/// </summary>
 		public String GetAspec(int aspecType) {
-			aspecsAnums = new String[Account.aspec_dataoptions.Length];
+			// Built on each call, so that it follows every change to the accounts.
+			var aspecsAnums = new String[Account.aspec_dataoptions.Length];
 			foreach (Account account in GetList()) {
 				if (account.GetAspec() != Account.ASPEC_NOTHING) {
 					aspecsAnums[account.GetAspec()] = account.GetAnum(); // probably has no harm

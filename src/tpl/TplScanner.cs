@@ -12,7 +12,8 @@ namespace draterel.tpl
   private string tplstring;
   private List<SubPoint> subPoints;
   private readonly TplManager tplManager;
-  private bool including;
+  private bool including; // ProcessIncludeRefs is running on this template
+  private bool included; // its includes are expanded, so a later call has nothing to do
 
   public TplScanner(TplManager tplManager, string tplname, char[] tplchars)
   {
@@ -99,7 +100,8 @@ namespace draterel.tpl
   {
    string mytag = TAG + "/ProcessIncludeRefs";
    Tclog.T(mytag, "v");
-   if (including) // an include cycle: this template's text is copied as it stands
+   // In an include cycle this template's text is copied as it stands.
+   if (including || included)
    {
     return;
    }
@@ -147,6 +149,7 @@ namespace draterel.tpl
    tplstring = sb.ToString();
    Scan(tplstring.ToCharArray());
    including = false;
+   included = true;
    Tclog.T(mytag, "-");
   }
 

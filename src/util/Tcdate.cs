@@ -261,8 +261,6 @@ namespace draterel.util
                 Tclog.D(TAG2, "ex");
                 return DateTime.MinValue;
             }
-            Tclog.D(TAG2, "ret");
-            return DateTime.MinValue;
         }
 
         public static DateTime ParseDateSave(String datestr)
