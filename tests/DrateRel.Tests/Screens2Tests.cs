@@ -30,6 +30,14 @@ public class Screens2Tests
     Assert.Equal(companyKey, Active.GetMapKey());
   }
 
+  /// <summary>From the main menu, picks the given company through the picker.</summary>
+  static void PickOnMainMenu(string companyKey)
+  {
+    App.Open();
+    App.Post("cid");
+    App.Post("row-" + IndexOf(companyKey));
+  }
+
   // ---------------------------------------------------------------- companies
 
   [Fact]
@@ -82,8 +90,7 @@ public class Screens2Tests
     try
     {
       other.DelPopulation();
-      App.Post("cid");
-      App.Post("row-" + IndexOf(other.GetMapKey()));
+      PickOnMainMenu(other.GetMapKey());
       Assert.Equal(other.GetMapKey(), Active.GetMapKey());
       Assert.Contains(S.Get("dataerror"), App.Open());
     }
@@ -91,9 +98,7 @@ public class Screens2Tests
     {
       CompanySet.GetInstance().ClearErrorMessage();
       File.Move(file + ".keep", file, true);
-      App.Open();
-      App.Post("cid");
-      App.Post("row-" + IndexOf(demo));
+      PickOnMainMenu(demo);
       other.DelPopulation();
     }
     Assert.Equal(demo, Active.GetMapKey());
@@ -484,8 +489,7 @@ public class Screens2Tests
     App.Open();
     string demo = Active.GetMapKey();
     Company target = CompanySet.GetInstance().GetList().Cast<Company>().First(c => c.GetCid() == 1);
-    App.Post("cid");
-    App.Post("row-" + IndexOf(target.GetMapKey()));
+    PickOnMainMenu(target.GetMapKey());
     Assert.Equal(target.GetMapKey(), Active.GetMapKey());
     AccountSet accounts = target.GetAccountSet();
     Account sales = (Account)accounts.Get("3000");
@@ -506,9 +510,7 @@ public class Screens2Tests
     finally
     {
       accounts.Insert(sales);
-      App.Open();
-      App.Post("cid");
-      App.Post("row-" + IndexOf(demo));
+      PickOnMainMenu(demo);
     }
     Assert.Equal(demo, Active.GetMapKey());
   }
