@@ -55,6 +55,8 @@ public class Screens3Tests
         ("enote", note), ("ceanum", ""));
     string page = PostForm("bbsave", ("eanum", ""), ("edebit", ""), ("ecredit", ""), ("enote", ""), ("ceanum", ""));
     Assert.Contains(S.GetSaved(), page);
+    // the save opens the next new voucher: cancel it, so the screen is left as other tests expect
+    PostForm("bbcancel");
   }
 
   /// <summary>Opens the report from the main menu and runs it with the given parameters.</summary>
