@@ -357,7 +357,7 @@ namespace draterel.activity {
       // request.
       AddError(new string[1] { "#failed" });
 
-      SetResponse(httpResp, (ITplCall)activityob);
+      SetResponse(httpResp, activityob);
 
 
       return true;
@@ -481,7 +481,7 @@ namespace draterel.activity {
 
     public void SetResponse(HttpResp httpResp, ITplCall activity)
     {
-      httpResp.Add(ActivityManager.tplManager.GetTemplateResp(pg + ".html", (ITplCall)activity));
+      httpResp.Add(ActivityManager.tplManager.GetTemplateResp(pg + ".html", activity));
       httpResp.SetReady();
     }
 
@@ -667,7 +667,7 @@ namespace draterel.activity {
 
       Tcsystem.StartByAssoc(fpath);
 
-      SetResponse(httpResp, (ITplCall)activityob);
+      SetResponse(httpResp, activityob);
 
       return true;
     }
@@ -676,7 +676,7 @@ namespace draterel.activity {
     {
       Tclog.D("ActivityBase/Refresh", "v");
 
-      SetResponse(httpResp, (ITplCall)activityob);
+      SetResponse(httpResp, activityob);
 
       return true;
     }
@@ -694,7 +694,7 @@ namespace draterel.activity {
       // Navigation assigns currob directly, so prevob and the copy taken in SetCurrob keep their
       // earlier values.
       currob = currset.Fst();
-      SetResponse(httpResp, (ITplCall)activityob);
+      SetResponse(httpResp, activityob);
 
       return true;
     }
@@ -702,7 +702,7 @@ namespace draterel.activity {
     {
       Tclog.D("ActivityBase/Fwd", "v");
       currob = currset.Fwd(currob.GetMapKey());
-      SetResponse(httpResp, (ITplCall)activityob);
+      SetResponse(httpResp, activityob);
 
       return true;
     }
@@ -710,7 +710,7 @@ namespace draterel.activity {
     {
       Tclog.D("ActivityBase/Bwd", "v");
       currob = currset.Bwd(currob.GetMapKey());
-      SetResponse(httpResp, (ITplCall)activityob);
+      SetResponse(httpResp, activityob);
 
       return true;
     }
@@ -719,7 +719,7 @@ namespace draterel.activity {
       Tclog.D("ActivityBase/Lst", "v");
       currob = currset.Lst();
 
-      SetResponse(httpResp, (ITplCall)activityob);
+      SetResponse(httpResp, activityob);
 
       return true;
     }
@@ -796,7 +796,7 @@ namespace draterel.activity {
         currob.SetFrom(bvtmob);
       }
 
-      SetResponse(httpResp, (ITplCall)activityob);
+      SetResponse(httpResp, activityob);
 
       return true;
     }

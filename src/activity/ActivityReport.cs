@@ -61,13 +61,13 @@ namespace draterel.activity
                 rtype = Tcint.GetInt(httpResp.PopPassFieldValue("rtype"));
                 Tclog.D(TAGx, "s found rtype=" + rtype);
                 SetCurrent();
-                SetResponse(httpResp, (IActivityob)this);
+                SetResponse(httpResp, this);
                 return true;
             }
             if (ac.Equals("offsync"))
             {
                 SetCurrent();
-                SetResponse(httpResp, (IActivityob)this);
+                SetResponse(httpResp, this);
                 return true;
             }
             // Coming back from a viewer or the print screen drops the finished report and reloads
@@ -82,7 +82,7 @@ namespace draterel.activity
                 reportob = null;
                 activityReportCommon = null;
                 SetCurrent();
-                SetResponse(httpResp, (IActivityob)this);
+                SetResponse(httpResp, this);
                 return true;
             }
             if (ac.StartsWith("bm-"))
@@ -110,7 +110,7 @@ namespace draterel.activity
                     case 4: amount = 12; break;
                 };
                 rparam.XdateChange(half, amount);
-                SetResponse(httpResp, (IActivityob)this);
+                SetResponse(httpResp, this);
                 return true;
             }
             if (ac.Equals("refresh-rlpp"))
@@ -118,7 +118,7 @@ namespace draterel.activity
                 ViewToModel(httpReq);
                 Rparam rparam = (Rparam)GetCurrob();
                 rparam.SetDefRlpp();
-                SetResponse(httpResp, (IActivityob)this);
+                SetResponse(httpResp, this);
                 return true;
             }
             if (ac.Equals("cty-comp"))
@@ -130,7 +130,7 @@ namespace draterel.activity
                 if (rparam.IsCtycomp())
                 {
                     rparam.SetCtycomp(false);
-                    SetResponse(httpResp, (IActivityob)this);
+                    SetResponse(httpResp, this);
                     return true;
                 }
                 if (!CtySetDefaultOn(rparam))
@@ -138,7 +138,7 @@ namespace draterel.activity
                     AddError("#notpossible", ":", "#compto");
                 }
 
-                SetResponse(httpResp, (IActivityob)this);
+                SetResponse(httpResp, this);
                 return true;
             }
             if (ac.StartsWith("bgo-"))
@@ -549,7 +549,7 @@ namespace draterel.activity
             SetCurrset(rparamSet);
             // A copy is edited so changes on screen leave the stored set untouched until
             // SaveRparam copies them back.
-            Rparam rparam = (Rparam)((Rparam)rparamSet.Get(Rparam.GetMapKey(rtype))).GetCopy();
+            Rparam rparam = (Rparam)rparamSet.Get(Rparam.GetMapKey(rtype)).GetCopy();
             // A trial balance with this option set is limited to 40 lines per page; a larger value
             // falls back to the default.
             if (rparam.IsTbalance() && rparam.IsRpacc() && rparam.GetRlpp() > 40)

@@ -53,7 +53,7 @@ public class ActivityReportCommon {
 		// window.print() in this response alone.
 		if (ac.Equals("bprint")) {
 			printInProgress = true;
-			activityob.SetResponse(httpResp, (ITplCall)activityob);
+			activityob.SetResponse(httpResp, activityob);
 			printInProgress = false;
 			return true;
 		}
@@ -62,7 +62,7 @@ public class ActivityReportCommon {
 		// flag off, so the screen gets the normal page.
 		if (ac.Equals("bsave")) {
 			saveInProgress = true;
-			activityob.SetResponse(httpResp, (ITplCall)activityob);
+			activityob.SetResponse(httpResp, activityob);
 			saveInProgress = false;
 			String dirPath = Reportob.GetHtmlFpath();
 			System.IO.File.WriteAllText(dirPath, httpResp.GetResponse());
@@ -70,14 +70,14 @@ public class ActivityReportCommon {
 			draterel.util.Tcsystem.OpenFolder(AppConfig.repDirStr, dirPath);
 			
 			httpResp.Clear();
-			activityob.SetResponse(httpResp, (ITplCall)activityob);
+			activityob.SetResponse(httpResp, activityob);
 			
 			return true;
 		}
 		
 		if (ac.Equals("bcsv")) {	
 			draterel.util.Tcsystem.StartByAssoc(Reportob.WriteCsvFile());
-			activityob.SetResponse(httpResp, (ITplCall)activityob);
+			activityob.SetResponse(httpResp, activityob);
 			return true;
 		}
 
@@ -85,7 +85,7 @@ public class ActivityReportCommon {
 			Reportob.CopyToClipboard();
 			
 			activityob.AddInfo(new String[] {"csv","#copytocb"});
-			activityob.SetResponse(httpResp, (ITplCall)activityob);
+			activityob.SetResponse(httpResp, activityob);
 			
 			return true;
 		}
@@ -94,7 +94,7 @@ public class ActivityReportCommon {
 		// name steps forward.
 		if (ac.StartsWith("bm")) {
 			MonthButtonClick(ac);
-			activityob.SetResponse(httpResp, (ITplCall)activityob);
+			activityob.SetResponse(httpResp, activityob);
 			return true;
 		}
 		
@@ -139,8 +139,8 @@ public class ActivityReportCommon {
 				Tclog.D(tag, "saveInProgress");
 				StringBuilder sb = new StringBuilder();
 				sb.Append("<style>");
-				sb.Append(ActivityManager.tplManager.GetTemplateResp("com.css", (ITplCall)activityob));
-				sb.Append(ActivityManager.tplManager.GetTemplateResp("report.css", (ITplCall)activityob));
+				sb.Append(ActivityManager.tplManager.GetTemplateResp("com.css", activityob));
+				sb.Append(ActivityManager.tplManager.GetTemplateResp("report.css", activityob));
 				sb.Append("</style>");
 				return sb.ToString();
 			}
@@ -155,8 +155,8 @@ public class ActivityReportCommon {
 			if (Reportob.GetRparam().IsSubTypeLedger()) {
 				StringBuilder sb = new StringBuilder();
 				sb.Append("<style>");
-				sb.Append(ActivityManager.tplManager.GetTemplateResp("com.css", (ITplCall)activityob));
-				sb.Append(ActivityManager.tplManager.GetTemplateResp("report.css", (ITplCall)activityob));
+				sb.Append(ActivityManager.tplManager.GetTemplateResp("com.css", activityob));
+				sb.Append(ActivityManager.tplManager.GetTemplateResp("report.css", activityob));
 				sb.Append("</style>");
 				sb.Append(Html.GetCss(reportob.GetRparam()));
 				return sb.ToString();

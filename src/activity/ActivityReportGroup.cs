@@ -96,7 +96,7 @@ public class ActivityReportGroup : ActivityBase, IActivityob, ITplCall {
 						ledger.SetRformat(Report.RFORMAT_VIEW);
 						ledger.Run(Reportob, account);
 					
-						((ActivityReportLedger)ActivityManager.GetActivity("acrledger")).GetArc().SetReport(ledger);
+						ActivityManager.GetActivity("acrledger").GetArc().SetReport(ledger);
 			
 						ActivityManager.ForwardToTab(ID, httpReq, httpResp, new ActivityManager.Caller("acrledger", "grpl", "return"));
 						
@@ -163,7 +163,7 @@ public class ActivityReportGroup : ActivityBase, IActivityob, ITplCall {
 				if (param.Equals("item-vrowno")) {	return "0";}
 				
 				if (param.Equals("item-name")) {
-					return Reportob.GetRparam().IsBsheet() ? (String)S.Get("balancesheet") : (String)S.Get("incomest");
+					return Reportob.GetRparam().IsBsheet() ? S.Get("balancesheet") : S.Get("incomest");
 				}
 				
 				if (param.Equals("item-cbalance")) {	return GetTitleDateRange(Reportob.GetRparam(), Reportob.GetRparam().GetRsdate(), Reportob.GetRparam().GetRedate());}

@@ -104,7 +104,7 @@ public class ActivityReportTbalance : ActivityBase, IActivityob, ITplCall
                     led.SetRformat(Report.RFORMAT_VIEW);
                     account.AddRepAlist(account);
                     led.Run(Reportob, account);
-                    ((ActivityReportLedger)ActivityManager.GetActivity(ActivityReportLedger.ID)).GetArc().SetReport(led);
+                    ActivityManager.GetActivity(ActivityReportLedger.ID).GetArc().SetReport(led);
                     ActivityManager.ForwardToTab(ID, httpReq, httpResp, new ActivityManager.Caller(ActivityReportLedger.ID, "grpl", "return"));
                     // After the forward, the response is cleared so SetResponse below renders this
                     // screen again.

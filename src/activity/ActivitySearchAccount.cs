@@ -197,7 +197,7 @@ public class ActivitySearchAccount : ActivityBase, IActivityob, ITplCall
                     if (this.saname != null && !account.GetAname().ToLower().StartsWith(this.saname)) b = false;
                     if (b)
                     {
-                        this.itemList.Add((Account)datax);
+                        this.itemList.Add(account);
                     }
                 }
             }

@@ -302,7 +302,7 @@ namespace draterel.activity
       CompanySet.GetInstance().PopulateCompany(company);
 
       VoucherSet vouSet = (VoucherSet) GetCurrset();
-      vouSet.Replace(company.GetVoucherSet(), (Company) company);
+      vouSet.Replace(company.GetVoucherSet(), company);
 
       RebuildItemList();
 

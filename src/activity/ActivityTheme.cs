@@ -292,7 +292,7 @@ namespace draterel.activity {
          ThemeSet tms = CompanySet.GetInstance().GetThemeSet();
          // The new theme starts as a copy of the current one. Its tid, lightness, name and all six
          // colour/shade pairs are then overwritten.
-         Theme theme = (Theme)((Theme)GetCurrob()).GetCopy();
+         Theme theme = (Theme)GetCurrob().GetCopy();
          theme.SetTid(tms.GetNextTid()); theme.SetTld(instld);
          theme.SetTname(theme.GetNextTname());
          if (instld==0) {

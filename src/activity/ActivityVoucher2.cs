@@ -1228,7 +1228,7 @@ namespace draterel.activity
                         }
                         cloneVoucher.SetVnum(currVset.GetNextVnum());
                         cloneVoucher.SetVdate(currVset.GetNextVdate(cloneVoucher));
-                        cloneVoucher.ToLog((IDataob)cloneVoucher, "newVoucher");
+                        cloneVoucher.ToLog(cloneVoucher, "newVoucher");
                         currVset.PutActivityNoError(cloneVoucher);
                         currVset.Reset();
                         currFilter.fvrecur = false;
@@ -1398,7 +1398,7 @@ namespace draterel.activity
         public override bool Search(HttpReq httpReq, HttpResp httpResp)
         {
             Tclog.D(TAG + "/Search", "v");
-            ((ActivitySearchVoucher2)ActivityManager.GetActivity("acsvoucher2")).SetCurrset(((VoucherSet)GetCurrset()).GetCopy());
+            ActivityManager.GetActivity("acsvoucher2").SetCurrset(((VoucherSet)GetCurrset()).GetCopy());
             ActivityManager.Forward(ActivityVoucher2.ID, httpReq, httpResp, new ActivityManager.Caller("acsvoucher2", "s", "ret-asv"));
             return true;
         }
