@@ -380,8 +380,7 @@ public class ActivityAccount: ActivityBase, IActivityob, ITplCall {
                new(S.GetMessage(["#copy", "#accounts"]), "2"),
                new(S.GetMessage(["#delete", "#accounts"]), "3")
             };
-            List<PmenuListItem> pmenulistitems=items;
-            return new PickMenu("menu", pmenulistitems) {wide=true}.GetContent();
+            return new PickMenu("menu", items) {wide=true}.GetContent();
          }
          else return "";
       }

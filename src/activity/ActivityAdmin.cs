@@ -156,17 +156,15 @@ public class ActivityAdmin: ActivityBase, IActivityob, ITplCall
 		{
 			if (Tcstr.IsNotEmpty(s))
 			{
-				int keyon=on;
-				if (keyon>=0)
+				if (on>=0)
 				{
-					String s2=s;
-					if (fnMap.TryGetValue(keyon,out string? field))
+					if (fnMap.TryGetValue(on,out string? field))
 					{
 						sbdoc.Append("\t<string name=\"").Append(field.Trim()).Append("\">")
-							.Append(s2.Trim()).Append("</string>"+Tcp.NL);
+							.Append(s.Trim()).Append("</string>"+Tcp.NL);
 					}
 					else
-						Tclog.E(tg,on+" cannot find keyno="+keyon+" s="+s);
+						Tclog.E(tg,on+" cannot find keyno="+on+" s="+s);
 				}
 				else
 					Tclog.D(tg,on+" keyno not int s="+s);
@@ -213,17 +211,15 @@ public class ActivityAdmin: ActivityBase, IActivityob, ITplCall
 		{
 			if (Tcstr.IsNotEmpty(s))
 			{
-				int keyon=on;
-				if (keyon>=0)
+				if (on>=0)
 				{
-					String s2=s;
-					if (fnMap.TryGetValue(keyon,out string? field))
+					if (fnMap.TryGetValue(on,out string? field))
 					{
 						sbdoc.Append("\t<string name=\"").Append(field.Trim()).Append("\">")
-							.Append(s2.Trim()).Append("</string>"+Tcp.NL);
+							.Append(s.Trim()).Append("</string>"+Tcp.NL);
 					}
 					else
-						Tclog.E(tg,on+" cannot find keyno="+keyon+" s="+s);
+						Tclog.E(tg,on+" cannot find keyno="+on+" s="+s);
 				}
 				else
 					Tclog.D(tg,on+" keyno not int s="+s);

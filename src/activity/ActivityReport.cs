@@ -271,8 +271,7 @@ namespace draterel.activity
         {
             string TAGx = TAG + "/TplCall";
             Tclog.T(TAGx, "param=" + param);
-            var result = TplCallBase(param, out string? str);
-            if (result)
+            if (TplCallBase(param, out string? str))
                 return str;
             if (param.Equals("errors"))
             {
@@ -538,8 +537,7 @@ namespace draterel.activity
                 case 7: val = "-12"; break;
                 case 8: val = "+12"; break;
             }
-            var replacement = $"<div class=\"circle cs36 fs16\" id=\"bm-{bnum}\" onclick=\"sbmnc('bm-{bnum}')\">{val}</div>";
-            return replacement;
+            return $"<div class=\"circle cs36 fs16\" id=\"bm-{bnum}\" onclick=\"sbmnc('bm-{bnum}')\">{val}</div>";
         }
 
         private void SetCurrent()

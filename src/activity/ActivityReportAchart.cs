@@ -70,8 +70,7 @@ namespace draterel.activity
                 var account = achartRow.GetAccount();
                 httpResp.AddPassField("action", "rowclick");
                 httpResp.AddPassField("account", account.GetMapKey());
-                string str = "ret-asa";
-                ActivityManager.Forward(ID, httpReq, httpResp, new ActivityManager.Caller("acaccount", str, "return"));
+                ActivityManager.Forward(ID, httpReq, httpResp, new ActivityManager.Caller("acaccount", "ret-asa", "return"));
                 return true;
             }
             return AcNotFound(httpResp);
@@ -81,8 +80,7 @@ namespace draterel.activity
         {
             string TAGx = TAG + "/TplCall";
             Tclog.T(TAGx, "param=" + param);
-            bool result = TplCallBase(param, out string? str);
-            if (result)
+            if (TplCallBase(param, out string? str))
                 return str;
 
             str = arc.TplCall(param);

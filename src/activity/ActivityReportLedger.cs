@@ -76,8 +76,7 @@ public class ActivityReportLedger : ActivityBase, IActivityob, ITplCall
         {
             SetResponse(httpResp, this);
 
-            IReportob reportob = Reportob;
-            Tcsystem.StartByAssoc(reportob.WriteViewFile(httpResp));
+            Tcsystem.StartByAssoc(Reportob.WriteViewFile(httpResp));
             return true;
         }
 

@@ -56,18 +56,16 @@ public class ActivityReportPrint : ActivityBase, IActivityob, ITplCall
 
         if (ac.Equals("bprint"))
         {
-            IReportob reportob = Reportob;
             // The print file written with true is opened with its associated program. The one
             // written with false is only saved, and its folder is then opened.
-            Tcsystem.StartByAssoc(reportob.WritePrintFile(true));
+            Tcsystem.StartByAssoc(Reportob.WritePrintFile(true));
             SetResponse(httpResp, this);
             return true;
         }
 
         if (ac.Equals("bsave"))
         {
-            IReportob reportob = Reportob;
-            string filename = reportob.WritePrintFile(false);
+            string filename = Reportob.WritePrintFile(false);
             Tcsystem.OpenFolder(AppConfig.repDirStr, filename);
             SetResponse(httpResp, this);
             return true;
@@ -75,8 +73,7 @@ public class ActivityReportPrint : ActivityBase, IActivityob, ITplCall
 
         if (ac.Equals("bcsv"))
         {
-            IReportob reportob = Reportob;
-            Tcsystem.StartByAssoc(reportob.WriteCsvFile());
+            Tcsystem.StartByAssoc(Reportob.WriteCsvFile());
             SetResponse(httpResp, this);
             return true;
         }
