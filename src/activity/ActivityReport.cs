@@ -241,14 +241,14 @@ namespace draterel.activity
                     // statement share the Group report in GetNewReport.
                     switch (rparam.GetRid())
                     {
-                        case 0: id = "acrjournal"; break;
-                        case 1: id = "acrledger"; break;
-                        case 2: id = "acrtbalance"; break;
-                        case 3:
-                        case 4:
+                        case Rparam.RID_JOURNAL: id = "acrjournal"; break;
+                        case Rparam.RID_LEDGER: id = "acrledger"; break;
+                        case Rparam.RID_TBALANCE: id = "acrtbalance"; break;
+                        case Rparam.RID_BSHEET:
+                        case Rparam.RID_INCOMEST:
                             id = "acrgroup";
                             break;
-                        case 5: id = "acrachart"; break;
+                        case Rparam.RID_CHARTOFA: id = "acrachart"; break;
                     }
 
                     var activity = ActivityManager.GetActivity(id);
@@ -315,7 +315,7 @@ namespace draterel.activity
                     {
                         rparam.SetRcomp(false);
                     }
-                    return rparam.GetViewValue(10);
+                    return rparam.GetViewValue(Rparam.vi_rcomp);
                 }
                 if (str2.Equals("rtolevel"))
                 {
@@ -326,7 +326,7 @@ namespace draterel.activity
                     {
                         rparam.SetRtolevel(clevel);
                     }
-                    return rparam.GetViewValue(3);
+                    return rparam.GetViewValue(Rparam.vi_rtolevel);
                 }
                 return rparam.GetViewValue(Tcint.GetInt(rparam.GetViewFieldNo(rparam, str2)));
             }

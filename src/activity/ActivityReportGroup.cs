@@ -83,7 +83,7 @@ public class ActivityReportGroup : ActivityBase, IActivityob, ITplCall {
 					if (account.IsTypeGroupheader()) {
 						Tclog.D(tag, "printing GroupLedger");
 						account.ReportListsToLog();
-						Rparam rparam = (Rparam)(CompanySet.GetActiveCompany().GetRparamSet().Get(Rparam.GetMapKey(1)).GetCopy());
+						Rparam rparam = (Rparam)(CompanySet.GetActiveCompany().GetRparamSet().Get(Rparam.GetMapKey(Rparam.RID_LEDGER)).GetCopy());
 						rparam.SetRsdate(Reportob.GetRparam().GetRsdate());
 						rparam.SetRedate(Reportob.GetRparam().GetRedate());
 						rparam.SetSubType(1);

@@ -90,7 +90,7 @@ public class ActivityReportTbalance : ActivityBase, IActivityob, ITplCall
                     Tclog.D(TAG2, "account=" + account.GetMapKey());
                     // Parameters start from GetCopy of the company's Rparam stored under key 1,
                     // then get this report's dates, subtype and subdata.
-                    Rparam lparam = (Rparam)CompanySet.GetActiveCompany().GetRparamSet().Get(Rparam.GetMapKey(1)).GetCopy();
+                    Rparam lparam = (Rparam)CompanySet.GetActiveCompany().GetRparamSet().Get(Rparam.GetMapKey(Rparam.RID_LEDGER)).GetCopy();
                     // The ledger runs from GetJan1 of the trial balance parameter up to the trial
                     // balance end date.
                     lparam.SetRsdate(Reportob.GetRparam().GetJan1());

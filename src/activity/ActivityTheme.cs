@@ -98,7 +98,7 @@ namespace draterel.activity {
             // phase at 1.
             if (insphase==1) { 
                string[] at = ac.Split('-'); int tld = Tcint.GetInt(at[1]);
-               if (tld == 0 || tld == 1) { instld = tld; insphase = 2; }
+               if (tld == Theme.THEME_LIGHT || tld == Theme.THEME_DARK) { instld = tld; insphase = 2; }
 
             } else if (insphase==2) { 
                // The phase returns to 0 even when the colour is out of range, so an invalid pick
@@ -295,7 +295,7 @@ namespace draterel.activity {
          Theme theme = (Theme)GetCurrob().GetCopy();
          theme.SetTid(tms.GetNextTid()); theme.SetTld(instld);
          theme.SetTname(theme.GetNextTname());
-         if (instld==0) {
+         if (instld==Theme.THEME_LIGHT) {
             theme.SetTbcolor(Colr.X_WHITE); theme.SetTblight(0);
             // Shades are counted back from the end of the Y_NUM range, so these defaults follow
             // the size of that range.

@@ -766,23 +766,23 @@ namespace draterel.activity
                 {
                     // View indexes 5 to 8 are the same ones ViewToModel writes through the
                     // voucher.
-                    return entry.GetViewValue(4);
+                    return entry.GetViewValue(Entry.vi_eonum);
                 }
                 else if (param.Equals("eanum"))
                 {
-                    return entry.GetViewValue(5);
+                    return entry.GetViewValue(Entry.vi_eanum);
                 }
                 else if (param.Equals("edebit"))
                 {
-                    return entry.GetViewValue(6);
+                    return entry.GetViewValue(Entry.vi_edebit);
                 }
                 else if (param.Equals("ecredit"))
                 {
-                    return entry.GetViewValue(7);
+                    return entry.GetViewValue(Entry.vi_ecredit);
                 }
                 else if (param.Equals("enote"))
                 {
-                    return entry.GetViewValue(8);
+                    return entry.GetViewValue(Entry.vi_enote);
                 }
             }
 
@@ -2137,9 +2137,9 @@ namespace draterel.activity
 
             Voucher currVoucher = (Voucher)GetCurrob();
 
-            currVoucher.SetViewValue(1, httpReq.GetFieldValue("vdate"));
-            currVoucher.SetViewValue(2, httpReq.GetFieldValue("vnote"));
-            currVoucher.SetViewValue(3, httpReq.GetFieldValue("vrecur"));
+            currVoucher.SetViewValue(Voucher.vi_vdate, httpReq.GetFieldValue("vdate"));
+            currVoucher.SetViewValue(Voucher.vi_vnote, httpReq.GetFieldValue("vnote"));
+            currVoucher.SetViewValue(Voucher.vi_vrecur, httpReq.GetFieldValue("vrecur"));
 
             // Voucher fields are always read. Entry fields are only read when an account number
             // was entered, and the entry note is written either way.
@@ -2150,7 +2150,7 @@ namespace draterel.activity
             else
             {
                 Tclog.D(TAGX, "update entry from form");
-                currVoucher.SetViewValue(5, httpReq.GetFieldValue("eanum"));
+                currVoucher.SetViewValue(Entry.vi_eanum, httpReq.GetFieldValue("eanum"));
                 string debit = httpReq.GetFieldValue("edebit");
                 string crdit = httpReq.GetFieldValue("ecredit");
 
@@ -2168,7 +2168,7 @@ namespace draterel.activity
                 {
                     if (Tcstr.IsEmpty(crdit))
                     {
-                        currVoucher.SetViewValue(6, debit);
+                        currVoucher.SetViewValue(Entry.vi_edebit, debit);
                     }
                     else
                     {
@@ -2179,7 +2179,7 @@ namespace draterel.activity
                 {
                     if (Tcstr.IsEmpty(debit))
                     {
-                        currVoucher.SetViewValue(7, crdit);
+                        currVoucher.SetViewValue(Entry.vi_ecredit, crdit);
                     }
                     else
                     {
@@ -2191,7 +2191,7 @@ namespace draterel.activity
                     AddError(new string[] { "#no", "#money", "#is", "#illegal" });
                 }
             }
-            currVoucher.SetViewValue(8, httpReq.GetFieldValue("enote"));
+            currVoucher.SetViewValue(Entry.vi_enote, httpReq.GetFieldValue("enote"));
             Tclog.D(TAGX, "ret=" + currVoucher.IsOk());
         }
         #endregion ViewToModel
