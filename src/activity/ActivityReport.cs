@@ -30,21 +30,18 @@ namespace draterel.activity
             RePopulate();
         }
 
-        // [w implementation:ActivityOb]
         public void RePopulate()
         {
             Tclog.D(TAG + "/RePopulate", "v");
             SetCurrent();
         }
 
-        // [w implementation:ActivityOb]
         public override IDataob GetDbDataob()
         {
             var rparam = (Rparam)GetCurrob();
             return CompanySet.GetInstance().Get(rparam.GetMapKey());
         }
 
-        // [w implementation:ActivityOb]
         public override bool ProcessReq(string? callerid, HttpReq httpReq, HttpResp httpResp, string ac)
         {
             string TAGx = TAG + "/ProcessReq";
@@ -266,7 +263,6 @@ namespace draterel.activity
             return AcNotFound(httpResp);
         }
 
-        // [w implementation:TplCall]
         public string? TplCall(string param)
         {
             string TAGx = TAG + "/TplCall";
@@ -611,7 +607,6 @@ namespace draterel.activity
             }
         }
 
-        // [w from:Help hem:T]
         public override bool Help(HttpReq httpReq, HttpResp httpResp)
         {
             Tclog.D(TAG + "/Help", "v");
@@ -619,7 +614,6 @@ namespace draterel.activity
             return true;
         }
 
-        // [w hem:T]
         public override bool Refresh(HttpReq httpReq, HttpResp httpResp)
         {
             Tclog.D(TAG + "/Refresh", "v");

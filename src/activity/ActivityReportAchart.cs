@@ -131,7 +131,6 @@ namespace draterel.activity
             return this.arc;
         }
 
-        // [w hem:T]
         public override bool Help(HttpReq httpReq, HttpResp httpResp)
         {
             Tclog.D(TAG + "/Help", "v");
@@ -139,7 +138,6 @@ namespace draterel.activity
             return true;
         }
 
-        // [w hem:T]
         public override bool Refresh(HttpReq httpReq, HttpResp httpResp)
         {
             Tclog.D(TAG + "/Refresh", "v");
