@@ -1,6 +1,5 @@
 using draterel.data;
 using draterel.http;
-using draterel.locale;
 using draterel.report;
 using draterel.tpl;
 using draterel.util;

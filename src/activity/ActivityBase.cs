@@ -4,7 +4,6 @@ using System.Text;
 
 using draterel.data;
 using draterel.http;
-using draterel.template;
 using draterel.util;
 
 namespace draterel.activity {
