@@ -636,24 +636,23 @@ namespace draterel.activity
 
             if (rparam.IsIncomest())
             {
-                // In this branch ctyedate holds the comparison start and ctysdate the end. The
-                // default comparison runs from GetJan1 to the end of that month.
-                DateTime ctyedate = rparam.GetJan1();
-                DateTime ctysdate = Tcdate.GetLastOfMonth(ctyedate);
+                // The default comparison runs from GetJan1 to the end of that month.
+                DateTime ctysdate = rparam.GetJan1();
+                DateTime ctyedate = Tcdate.GetLastOfMonth(ctysdate);
                 // If the report period is not at the start of the year and an equal-length period
                 // fits before it, that period ends the day before the report start. Example: Apr 1
                 // to Jun 30 gives indexes 4 and 6 and range 2; the comparison ends Mar 31 and
                 // starts Jan 1.
                 if (Tcdate.GetMonthInt112(sdate) > 1 && Tcdate.GetMonthInt112(edate) > 1 && (ix0 - range) > 1)
                 {
-                    ctysdate = Tcdate.AddDateByDays(sdate, -1);
-                    ctyedate = Tcdate.GetFirstDayOfMonth(Tcdate.AddDateByMonths(ctysdate, -range));
+                    ctyedate = Tcdate.AddDateByDays(sdate, -1);
+                    ctysdate = Tcdate.GetFirstDayOfMonth(Tcdate.AddDateByMonths(ctyedate, -range));
                 }
-                Tclog.D(TAGx, "ctysdate=" + Tcdate.GetDateStr(ctyedate) + " ctyedate=" + Tcdate.GetDateStr(ctysdate));
+                Tclog.D(TAGx, "ctysdate=" + Tcdate.GetDateStr(ctysdate) + " ctyedate=" + Tcdate.GetDateStr(ctyedate));
                 rparam.SetRcomp(false);
                 rparam.SetCtycomp(true);
-                rparam.SetCtysdate(ctyedate);
-                rparam.SetCtyedate(ctysdate);
+                rparam.SetCtysdate(ctysdate);
+                rparam.SetCtyedate(ctyedate);
             }
             else
             {
