@@ -494,19 +494,19 @@ namespace draterel.activity
                         }
                         else
                         {
-                            Voucher cube = (Voucher)GetCurrob();
-                            Voucher ce = (Voucher)httpResp.PopPassObjectValue("voucher");
+                            Voucher currVoucher = (Voucher)GetCurrob();
+                            Voucher pickedVoucher = (Voucher)httpResp.PopPassObjectValue("voucher");
                             // A search result from the same year becomes current first. This lets
                             // its recurring flag be cleared on save. From another year the current
                             // voucher stays, and the copy is still made from the result.
-                            if (Tcdate.GetYearInt(cube.GetVdate()) == Tcdate.GetYearInt(ce.GetVdate()))
+                            if (Tcdate.GetYearInt(currVoucher.GetVdate()) == Tcdate.GetYearInt(pickedVoucher.GetVdate()))
                             {
                                 Tclog.D(TAGX, "same year");
-                                if (ce.IsVrecur())
+                                if (pickedVoucher.IsVrecur())
                                 {
-                                    recurCopyOriginKey = ce.GetMapKey();
+                                    recurCopyOriginKey = pickedVoucher.GetMapKey();
                                 }
-                                SetCurrent(ce);
+                                SetCurrent(pickedVoucher);
                             }
                             else
                             {
@@ -519,7 +519,7 @@ namespace draterel.activity
                             }
                             // fromSearch true makes RowPlusClick skip reading the form and the
                             // modified check, since the form belongs to the screen that was left.
-                            RowPlusClick(httpReq, httpResp, ce, true);
+                            RowPlusClick(httpReq, httpResp, pickedVoucher, true);
                         }
                     }
                 }
@@ -931,12 +931,12 @@ namespace draterel.activity
                 StringBuilder bufv = new StringBuilder();
 
                 int cesize = currVoucher.GetEntrySetSize();
-                int heit = 35;
+                int height = 35;
                 if (cesize > 2)
                 {
-                    heit = heit - (cesize - 2) * 2;
+                    height = height - (cesize - 2) * 2;
                 }
-                Tclog.D(TAGX, "height=" + heit);
+                Tclog.D(TAGX, "height=" + height);
                 bufv.Append(ActivityVoucher2.ViewListVoucher.GetStart(35));
 
                 int ix = 0;
@@ -1096,11 +1096,11 @@ namespace draterel.activity
 
             // Works on ui2currVoucher, the screen's clone, rather than the voucher in the working
             // set.
-            Voucher cube = ui2currVoucher;
+            Voucher currVoucher = ui2currVoucher;
 
-            Entry currentEntry = cube.GetCurrEntry(); // can be null
+            Entry currentEntry = currVoucher.GetCurrEntry(); // can be null
 
-            Tclog.D(TAGX, "currentVoucher=" + cube.GetMapKey() + " currentEntry=" + currentEntry?.GetMapKey());
+            Tclog.D(TAGX, "currentVoucher=" + currVoucher.GetMapKey() + " currentEntry=" + currentEntry?.GetMapKey());
 
             // The copy is taken before ViewToModel writes into the entry, so a validation error
             // can restore the entry instead of leaving it half updated.
@@ -1117,7 +1117,7 @@ namespace draterel.activity
 
             Tclog.D(TAGX, "currentEntry=" + (currentEntry != null ? currentEntry.GetMapKey() : "null"));
 
-            if (cube.IsModified(GetDbDataob()))
+            if (currVoucher.IsModified(GetDbDataob()))
             {
                 if (!IsDateOrderOk())
                 {
@@ -1125,25 +1125,25 @@ namespace draterel.activity
                 }
                 if (currentEntry != null && currentEntry.IsOk())
                 {
-                    long balance = cube.GetBalance();
-                    Tclog.D(TAGX, "balance=" + balance + " stateNew=" + IsStateNew() + " IsLastEntry=" + cube.IsLastEntry(currentEntry));
+                    long balance = currVoucher.GetBalance();
+                    Tclog.D(TAGX, "balance=" + balance + " stateNew=" + IsStateNew() + " IsLastEntry=" + currVoucher.IsLastEntry(currentEntry));
                     // A non-empty counter account makes the voucher maintain a counter entry on
                     // that account after each accepted entry.
                     if (Tcstr.IsNotEmpty(ceanum))
                     {
-                        cube.SetCounterEntry(ceanum);
+                        currVoucher.SetCounterEntry(ceanum);
                     }
                     // An old voucher that balances stays on its current entry. A new or unbalanced
                     // voucher gets a further entry on the opposite side, ready for the next line.
-                    if (IsStateOld() && cube.GetBalance() == 0)
+                    if (IsStateOld() && currVoucher.GetBalance() == 0)
                     {
                         Tclog.D(TAGX, "state old and balance 0");
-                        SetCurrent(cube.GetCurrEntry());
+                        SetCurrent(currVoucher.GetCurrEntry());
                     }
                     else
                     {
                         Tclog.D(TAGX, "state new or balance != 0");
-                        Entry newEntry = InsEntry(cube);
+                        Entry newEntry = InsEntry(currVoucher);
                         SetCurrent(newEntry);
                     }
                     ui2modified = true;
@@ -1504,9 +1504,9 @@ namespace draterel.activity
                 Tclog.D(TAGX, "found errors (2)");
                 if (voucher.ErrorGetMessages() != null)
                 {
-                    foreach (string x in voucher.ErrorGetMessages())
+                    foreach (string message in voucher.ErrorGetMessages())
                     {
-                        AddError(new string[] { x });
+                        AddError(new string[] { message });
                     }
                 }
                 return false;
@@ -1614,9 +1614,9 @@ namespace draterel.activity
                 {
                     Tclog.D(TAGX, "found recurCopyOriginKey=" + recurCopyOriginKey);
                     ((Voucher)vouchset.Get(recurCopyOriginKey)).SetVrecur(false);
-                    Voucher vencua = (Voucher)CompanySet.GetActiveCompany().GetVoucherSet().Get(recurCopyOriginKey);
-                    vencua.SetVrecur(false);
-                    vencua.Save();
+                    Voucher dbOriginVoucher = (Voucher)CompanySet.GetActiveCompany().GetVoucherSet().Get(recurCopyOriginKey);
+                    dbOriginVoucher.SetVrecur(false);
+                    dbOriginVoucher.Save();
                     recurCopyOriginKey = null;
                 }
 
