@@ -132,10 +132,10 @@ namespace draterel.activity
         // it before "item-rowno" and "item-cid".
         itemix   = -1;
 
-        foreach(Company rit in CompanySet.GetInstance().GetList())
+        foreach(Company company in CompanySet.GetInstance().GetList())
         {
-          if(excludekey==null || !excludekey.Equals(rit.GetMapKey()))
-            itemList.Add(rit);
+          if(excludekey==null || !excludekey.Equals(company.GetMapKey()))
+            itemList.Add(company);
         }
 
         StringBuilder sb = new StringBuilder();
@@ -160,10 +160,10 @@ namespace draterel.activity
 
         if(param.Equals("item-cid"))
         {
-          Company rit = itemList[itemix];
+          Company company = itemList[itemix];
           // The active company is marked with a check mark.
-          return rit.GetMapKey().Equals(CompanySet.GetActiveCompany().GetMapKey())?
-            rit.GetHedStr()+" &#10003;": rit.GetHedStr();
+          return company.GetMapKey().Equals(CompanySet.GetActiveCompany().GetMapKey())?
+            company.GetHedStr()+" &#10003;": company.GetHedStr();
         }
       }
 

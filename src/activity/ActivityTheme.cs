@@ -272,11 +272,11 @@ namespace draterel.activity {
          if (theme.GetTid() < 3 || settings.GetStid()==theme.GetTid())
             AddError("#delete", "#illegal", ": 1, 2");
          else {
-            ThemeSet tmp = CompanySet.GetInstance().GetThemeSet();
-            tmp.Del(theme.GetMapKey()); tmp.Save();
+            ThemeSet themeSet = CompanySet.GetInstance().GetThemeSet();
+            themeSet.Del(theme.GetMapKey()); themeSet.Save();
             // A fresh copy of the stored set replaces the working set, so the deleted theme is no
             // longer in it.
-            SetCurrset(tmp.GetCopy());
+            SetCurrset(themeSet.GetCopy());
             SetCurrob( GetCurrset().Fwd(theme.GetMapKey()) );
             themelist = CompanySet.GetInstance().GetThemeSet().GetMenuList();
          }

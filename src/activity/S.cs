@@ -46,7 +46,7 @@ namespace draterel.activity {
     /// Reads the English strings. Runs before the settings are known.
     /// </summary>
     public static void Init() {
-      string x = TAG + "/Init";
+      string tag = TAG + "/Init";
       string fpath = GetFilePath(DEFLANG);
       var all = new Dictionary<string, string>();
       ReadFileToMap(fpath, all, true);
@@ -56,7 +56,7 @@ namespace draterel.activity {
       english = all;
       fieldMap = new List<KeyValuePair<string, string>>(translatable);
       Build(all, null, "");
-      Tclog.D(x, "size=" + all.Count + " translatable=" + translatable.Count);
+      Tclog.D(tag, "size=" + all.Count + " translatable=" + translatable.Count);
     }
 
     /// <summary>
@@ -64,7 +64,7 @@ namespace draterel.activity {
     /// strings file for it, else English), then applies the user's translations.
     /// </summary>
     public static void Reinit() {
-      string x = TAG + "/Reinit";
+      string tag = TAG + "/Reinit";
       CompanySet? companySet = CompanySet.GetInstance();
       string slc = companySet?.GetSettings()?.GetSlc() ?? DEFLANG;
       if (Tcstr.IsEmpty(slc)) {
@@ -76,7 +76,7 @@ namespace draterel.activity {
         string sys = CultureInfo.InstalledUICulture.TwoLetterISOLanguageName.ToLower();
         lang = File.Exists(GetFilePath(sys)) ? sys : DEFLANG;
       }
-      Tclog.D(x, "slc=" + slc + " lang=" + lang);
+      Tclog.D(tag, "slc=" + slc + " lang=" + lang);
 
       var langMap = new Dictionary<string, string>(english);
       string fpath = GetFilePath(lang);
@@ -96,7 +96,7 @@ namespace draterel.activity {
     }
 
     private static void Build(Dictionary<string, string> langMap, TphraseSet? tphraseSet, string tlang) {
-      string x = TAG + "/Build";
+      string tag = TAG + "/Build";
       var newFields = new List<Field>(fieldMap.Count);
       foreach (var kv in fieldMap) {
         newFields.Add(new Field(kv.Key, langMap.TryGetValue(kv.Key, out string? value) ? value : kv.Value));
@@ -114,7 +114,7 @@ namespace draterel.activity {
       }
       fields = newFields;
       effective = newEffective;
-      Tclog.D(x, "size=" + newEffective.Count + " user phrases=" + cnt);
+      Tclog.D(tag, "size=" + newEffective.Count + " user phrases=" + cnt);
     }
 
     private static string GetFilePath(string lang) {
@@ -196,7 +196,7 @@ namespace draterel.activity {
     /// strings-XX.xml in iniDirStr.
     /// </summary>
     public static string[] GetLangList() {
-      string x = TAG + "/GetLangList";
+      string tag = TAG + "/GetLangList";
       var langs = new List<string>();
       if (Directory.Exists(AppConfig.iniDirStr)) {
         foreach (string file in Directory.GetFiles(AppConfig.iniDirStr, "strings-*.xml")) {
@@ -210,7 +210,7 @@ namespace draterel.activity {
       langs.Sort(StringComparer.Ordinal);
       langs.Insert(0, DEFLANG);
       langs.Insert(0, "-");
-      Tclog.D(x, string.Join(",", langs));
+      Tclog.D(tag, string.Join(",", langs));
       return langs.ToArray();
     }
 
@@ -219,9 +219,9 @@ namespace draterel.activity {
     /// a line. With all false, entries marked translatable="false" are left out.
     /// </summary>
     public static void ReadFileToMap(string fpath, Dictionary<string, string> map, bool all) {
-      string x = TAG + "/ReadFileToMap";
+      string tag = TAG + "/ReadFileToMap";
       if (!File.Exists(fpath)) {
-        Tclog.E(x, "cannot find " + fpath);
+        Tclog.E(tag, "cannot find " + fpath);
         return;
       }
       int cnt = 0;
@@ -244,7 +244,7 @@ namespace draterel.activity {
           }
         }
       }
-      Tclog.D(x, fpath + " entries=" + cnt);
+      Tclog.D(tag, fpath + " entries=" + cnt);
     }
   }
 }
