@@ -102,7 +102,7 @@ namespace draterel.data
             List<IDataob> list = set.GetList();
             for (int i = 0; i < list.Count; i++)
             {
-                IDataob dataob = (IDataob)list[i];
+                IDataob dataob = list[i];
                 lines.Add(dataob.GetSaveLine());
             }
             Tclog.D(TAG, "added " + list.Count + " " + BaseDataob.GetDotypeName(dotype) + " lines");

@@ -211,13 +211,13 @@ namespace draterel.data
         public IDataob Fst()
         {
             if (list.Count == 0) { return null; }
-            return (IDataob)list[0];
+            return list[0];
         }
 
         public IDataob Lst()
         {
             if (list.Count == 0) { return null; }
-            return (IDataob)list[list.Count - 1];
+            return list[list.Count - 1];
         }
 
         // return next in fwd-sequence, rolling around list
@@ -240,7 +240,7 @@ namespace draterel.data
             }
             if (index < size)
             {
-                return (IDataob)list[index + 1];
+                return list[index + 1];
             }
             return null;
         }
@@ -279,7 +279,7 @@ namespace draterel.data
             {
                 return Lst();
             }
-            return (IDataob)list[index - 1];
+            return list[index - 1];
         }
 
         // return next in bkwd-sequence, not rolling around list
@@ -313,15 +313,14 @@ namespace draterel.data
 
         private IDataob FindNext(string key)
         {
-            var mkey = key;
             IDataob ndataob = null;
             for (int i = 0; i < list.Count; i++)
             {
-                if (Compare(((IDataob)list[i]).GetMapKey(), mkey) > 0) { ndataob = (IDataob)list[i]; break; }
+                if (Compare(list[i].GetMapKey(), key) > 0) { ndataob = list[i]; break; }
             }
             if (ndataob == null)
             {
-                ndataob = (IDataob)list[0];
+                ndataob = list[0];
             }
             return ndataob;
         }
@@ -344,15 +343,14 @@ namespace draterel.data
 
         private IDataob FindPrev(string key)
         {
-            var mkey = key;
             IDataob ndataob = null;
             for (int i = (list.Count - 1); i >= 0; i--)
             {
-                if (Compare(((IDataob)GetList()[i]).GetMapKey(), mkey) < 0) { ndataob = (IDataob)GetList()[i]; break; }
+                if (Compare(GetList()[i].GetMapKey(), key) < 0) { ndataob = GetList()[i]; break; }
             }
             if (ndataob == null)
             {
-                ndataob = (IDataob)list[list.Count - 1];
+                ndataob = list[list.Count - 1];
             }
             return ndataob;
         }
@@ -366,7 +364,7 @@ namespace draterel.data
             const string TAG = "Tcset/FindListIndex";
             for (int i = 0; i < list.Count; i++)
             {
-                if (((IDataob)list[i]).GetMapKey().Equals(key)) { return i; }
+                if (list[i].GetMapKey().Equals(key)) { return i; }
             }
             Tclog.E(TAG, "cannot find key=" + key);
             return -1;
@@ -381,7 +379,7 @@ namespace draterel.data
         {
             for (int i = 0; i < list.Count; i++)
             {
-                ((IDataob)list[i]).ToLog();
+                list[i].ToLog();
             }
         }
 
@@ -413,7 +411,7 @@ namespace draterel.data
             var n = list.Count;
             for (int i = 0; i < n; i++)
             {
-                ((IDataob)list[i]).SetIndex(i);
+                list[i].SetIndex(i);
             }
         }
 
@@ -428,8 +426,7 @@ namespace draterel.data
             var v = new List<IDataob>(list.Count);
             for (int i = 0; i < list.Count; i++)
             {
-                var x = (IDataob)list[i];
-                v.Add(x);
+                v.Add(list[i]);
             }
             Clear();
             for (int i = 0; i < v.Count; i++)
