@@ -79,8 +79,8 @@ namespace draterel.data {
 			// Numbers go in steps of 10 in list order, so three entries get 10, 20 and 30.
 			var num = 10;
 			for (var i = 0; i < dataobs.Count; i++) {
-				var temp1 = (Account) dataobs[i];
-				temp1.SetAsnum(num);
+				var account = (Account) dataobs[i];
+				account.SetAsnum(num);
 				num += 10;
 			}
 			Tclog.D(tm, "-");
@@ -146,8 +146,8 @@ namespace draterel.data {
 			// Tries xanum+1 to xanum+9 and returns the first one not in the set. It returns ""
 			// when all nine are taken. For example, 1000 with 1001 and 1002 taken gives 1003.
 			for (var i = 1; i < 10; i++) {
-				var anum_ = draterel.util.Tcint.GetStr(xanum + i);
-				var anum = Account.GetProperAnum(GetParentCompany(), 'A', anum_);
+				var anumStr = draterel.util.Tcint.GetStr(xanum + i);
+				var anum = Account.GetProperAnum(GetParentCompany(), 'A', anumStr);
 				if (Get(anum) == null) {
 					return anum;
 				}
@@ -267,14 +267,14 @@ namespace draterel.data {
 					if (account.GetAspec() == Account.ASPEC_REARNINGS) {
 						Tclog.D(tm, "rearnings");
 						// now rearnings = earnings + rearnings, and earnings is (necessarily) 0 (until next voucher)
-						var temp1 = fromAccountSet.GetAccount(fromAccountSet.GetAspec(Account.ASPEC_EARNINGS));
-						if (temp1 != null) {
+						var earningsAccount = fromAccountSet.GetAccount(fromAccountSet.GetAspec(Account.ASPEC_EARNINGS));
+						if (earningsAccount != null) {
 							// should always be TRUE
 							account.SetAdebit(0);
 							// Retained earnings absorb last year's earnings, both negated into
 							// acredit. For example, balances of -1000 and -300 open as acredit
 							// 1300.
-							account.SetAcredit(-(fromAccount.GetCbalance() + temp1.GetCbalance()));
+							account.SetAcredit(-(fromAccount.GetCbalance() + earningsAccount.GetCbalance()));
 						}
 					} else if (account.GetAspec() == Account.ASPEC_EARNINGS) {
 						Tclog.D(tm, "earnings");
@@ -306,11 +306,9 @@ namespace draterel.data {
 		public String CheckEntryAnums(VoucherSet fromset) {
 			string tm = "AccountSet/checkAccounts";
 			Tclog.D(tm, "x");
-			foreach (var temp1_ in fromset.GetList()) {
-				var voucher = (Voucher) temp1_;
+			foreach (Voucher voucher in fromset.GetList()) {
 				if (voucher.GetEntrySet() != null) {
-					foreach (var temp2_ in voucher.GetEntrySet().GetList()) {
-						var entry = (Entry) temp2_;
+					foreach (Entry entry in voucher.GetEntrySet().GetList()) {
 						var anum = entry.GetEanum();
 						// Entries with an empty eanum are ignored. Only the first missing anum is
 						// returned.
@@ -365,20 +363,20 @@ namespace draterel.data {
 					account.ClearEntrySet();
 				}
 			}
-			var x = 0;
+			var count = 0;
 			foreach (var dataob in voucherSet.GetList()) {
 				// Unlike CheckEntryAnums, every voucher here must have an entry set.
 				foreach (Entry entry in ((Voucher) dataob).GetEntrySet().GetList()) {
 					var account = GetAccount(entry.GetEanum());
 					if (account != null) {
 						account.AddEntry(entry);
-						x++;
+						count++;
 					} else {
 						Tclog.D(tm, "cannot find anum=" + entry.GetEanum());
 					}
 				}
 			}
-			Tclog.D(tm, "added " + x + " entries");
+			Tclog.D(tm, "added " + count + " entries");
 		}
 
 		/// <summary>
@@ -401,10 +399,9 @@ namespace draterel.data {
 			var n = 0;
 			foreach (Account account in GetList()) {
 				if (account.IsTypeAccount()) {
-					var temp2 = account.GetEntrySet();
-					if (temp2 != null) {
-						foreach (var temp1_ in temp2.GetList()) {
-							var entry = (Entry) temp1_;
+					var entrySet = account.GetEntrySet();
+					if (entrySet != null) {
+						foreach (Entry entry in entrySet.GetList()) {
 							var voucher = entry.GetVoucher(voucherSet);
 							bool cond = false;
 							// Ledger takes entries dated before sdate. Income statement takes
@@ -431,8 +428,7 @@ namespace draterel.data {
 					}
 				}
 			}
-			foreach (var temp1_ in GetList()) {
-				var account = (Account) temp1_;
+			foreach (Account account in GetList()) {
 				if (account.IsTypeAccount() && (account.GetCdebit() != 0 || account.GetCcredit() != 0)) {
 					Tclog.D(tm, "anum=" + account.GetAnum() + " asnum=" + account.GetAsnum() + " cdebit=" + account.GetCdebit() + " ccredit=" + account.GetCcredit() + " balance=" + account.GetCbalance());
 				}
@@ -442,8 +438,8 @@ namespace draterel.data {
 
 		public void ClearReportLists() {
 			Tclog.D("AccountSet/ClearReportLists", "v");
-			foreach (var temp1_ in GetList()) {
-				((Account) temp1_).ClearReportLists();
+			foreach (Account account in GetList()) {
+				account.ClearReportLists();
 			}
 		}
 
@@ -453,8 +449,7 @@ namespace draterel.data {
 			var maxAlevel = Account.MAXLEVEL;
 			// Sized MAXLEVEL+1 so that index MAXLEVEL is valid.
 			var ghAccounts = new Account[maxAlevel + 1]; // -1 <= alevel <= maxAlevel
-			foreach (var temp1_ in GetList()) {
-				var account = (Account) temp1_;
+			foreach (Account account in GetList()) {
 				if (account.IsTypeGroupheader()) {
 					if (account.GetAlevel() <= maxAlevel) {
 						Tclog.D(tm, "G found " + account.GetAlevel() + " " + account.GetAname());
@@ -474,20 +469,20 @@ namespace draterel.data {
 					// never summed. cprint goes to the deepest header at or below tolevel: with
 					// headers at 1, 2 and 3 and tolevel 2, the level 2 header is marked.
 					for (var i = maxAlevel; i >= 1; i--) {
-						var temp3 = ghAccounts[i];
-						if (temp3 != null) {
-							temp3.AddRepAlist(account);
+						var ghAccount = ghAccounts[i];
+						if (ghAccount != null) {
+							ghAccount.AddRepAlist(account);
 							if (account.GetCdebit() != 0) {
-								temp3.AddCdebit(account.GetCdebit());
+								ghAccount.AddCdebit(account.GetCdebit());
 							}
 							if (account.GetCcredit() != 0) {
-								temp3.AddCcredit(account.GetCcredit());
+								ghAccount.AddCcredit(account.GetCcredit());
 							}
-							Tclog.D(tm, "added to level " + i + " " + temp3.GetCbalance());
+							Tclog.D(tm, "added to level " + i + " " + ghAccount.GetCbalance());
 							if (!cprinted && i <= tolevel) {
-								temp3.SetCprint(true);
+								ghAccount.SetCprint(true);
 								cprinted = true;
-								Tclog.D(tm, "cprint Set " + i + " " + temp3.GetAname());
+								Tclog.D(tm, "cprint Set " + i + " " + ghAccount.GetAname());
 							}
 						}
 					}
@@ -499,8 +494,7 @@ namespace draterel.data {
 					account.SetCcredit(ghAccounts[account.GetAlevel()].GetCcredit());
 				}
 			}
-			foreach (var temp1_ in GetList()) {
-				var account = (Account) temp1_;
+			foreach (Account account in GetList()) {
 				if (account.GetCdebit() != 0 || account.GetCcredit() != 0) {
 					Tclog.D(tm, "anum=" + account.GetAnum() + " alevel=" + account.GetAlevelStr() + " aname=" + account.GetAname() + " asnum=" + account.GetAsnum() + " cdebit=" + account.GetCdebit()
 					            + " ccredit=" + account.GetCcredit() + " balance=" + account.GetCbalance());
@@ -511,8 +505,7 @@ namespace draterel.data {
 		public void Pair(AccountSet compAccountSet) {
 			string tm = "AccountSet/pair";
 			Tclog.D(tm, "v");
-			foreach (var temp1_ in GetList()) {
-				var account = (Account) temp1_;
+			foreach (Account account in GetList()) {
 				// Accounts are matched by map key, other lines by renum key. Unmatched lines keep
 				// their previous compasnum.
 				var compAccount = account.IsTypeAccount() ? compAccountSet.GetAccount(account.GetMapKey()) : compAccountSet.GetAfterRenum(account.GetRenumKey());
@@ -524,8 +517,7 @@ namespace draterel.data {
 				}
 			}
 			Tclog.D(tm, "accountSet after pair:");
-			foreach (var temp1_ in GetList()) {
-				var account = (Account) temp1_;
+			foreach (Account account in GetList()) {
 				Tclog.D(tm, account.GetAlevel() + " asnum=" + account.GetAsnum() + " index=" + account.GetIndex() + " anum=" + account.GetAnum() + " compasnum=" + account.GetCompasnum()
 				            + " aname=" + account.GetAname() + " level=" + account.GetAlevel());
 			}
@@ -606,8 +598,7 @@ namespace draterel.data {
 
 		public Account GetAfterRenum(String targetKey) {
 			string tm = "AccountSet/GetAfterRenum";
-			foreach (var temp1_ in GetList()) {
-				var account = (Account) temp1_;
+			foreach (Account account in GetList()) {
 				if (account.GetRenumKey().Equals(targetKey)) {
 					Tclog.D(tm, "found " + account.GetMapKey());
 					return account;
@@ -621,8 +612,7 @@ namespace draterel.data {
 			string tm = "AccountSet/GetMaxAlevel";
 			Tclog.D(tm, "v");
 			var maxAlevel = 0;
-			foreach (var temp1_ in GetList()) {
-				var account = (Account) temp1_;
+			foreach (Account account in GetList()) {
 				if (account.IsTypeGroupheader() && account.GetAlevel() > maxAlevel) {
 					maxAlevel = account.GetAlevel();
 				}
@@ -635,8 +625,7 @@ namespace draterel.data {
 			string tm = "AccountSet/GetMaxAnumLen";
 			Tclog.D(tm, "v");
 			var maxAnumLen = 0;
-			foreach (var temp1_ in GetList()) {
-				var account = (Account) temp1_;
+			foreach (Account account in GetList()) {
 				if (account.IsTypeAccount()) {
 					// For numeric charts, leading zeros do not count, so "0042" has length 2.
 					var anum = (anumeric) ? (account.GetAnum().TrimStart('0')) : (account.GetAnum());
@@ -653,8 +642,7 @@ namespace draterel.data {
 			string tm = "AccountSet/IsAllAnumsNumeric";
 			Tclog.D(tm, "v");
 			var ret = true;
-			foreach (var temp1_ in GetList()) {
-				var account = (Account) temp1_;
+			foreach (Account account in GetList()) {
 				int x;
 				// Anything int.TryParse rejects, such as "12a", an empty anum or a value past the
 				// int range, makes the chart non-numeric.
