@@ -47,7 +47,8 @@ namespace draterel.data
         private bool isDebit;
 
         /// <summary>
-        /// SetViewValue and GetDataValueVi use the literals 4 to 8, which match these constants.
+        /// Entry view indices follow the voucher's own view fields 0 to 3, because a voucher passes
+        /// any other vi on to its current entry.
         /// </summary>
         public const int vi_eonum = 4;
         public const int vi_eanum = 5;
@@ -204,7 +205,7 @@ namespace draterel.data
             Tclog.D(TAGG, "vi=" + vi + " value=" + value + " eonum=" + eonum);
             switch (vi)
             {
-                case 5:        /* eanum */
+                case vi_eanum:
                     // The account is normalised before the lookup, so the stored form is the one
                     // that was checked.
                     value = GetEntryStr(value);
@@ -215,8 +216,8 @@ namespace draterel.data
                     }
                     SetEanum(value);
                     break;
-                case 6:        /* edebit */
-                case 7:        /* ecredit */
+                case vi_edebit:
+                case vi_ecredit:
                     // Element 0 is an error code and element 1 the amount. A nonzero code rejects
                     // the input and leaves both amounts unchanged.
                     long[] viewEntry = GetViewEntry(GetParentCompany(), value);
@@ -228,9 +229,8 @@ namespace draterel.data
                     }
                     // Entering one side zeroes the other, so input through this path never leaves
                     // both amounts set.
-                    if (vi == 6)
+                    if (vi == vi_edebit)
                     {
-                        /* edebit */
                         SetEdebit(viewEntry[1]);
                         SetEcredit(0);
                         Tclog.D(TAGG, "edebit=" + edebit);
@@ -242,7 +242,7 @@ namespace draterel.data
                         Tclog.D(TAGG, "ecredit=" + ecredit);
                     }
                     break;
-                case 8:        /* enote */
+                case vi_enote:
                     SetEnote(GetEntryStr(value));
                     break;
                 // An unknown vi is only logged, and the method still returns true.
@@ -302,16 +302,16 @@ namespace draterel.data
             Tclog.D(TAGG, "vi=" + vi);
             switch (vi)
             {
-                case 4:
+                case vi_eonum:
                     return GetStr(eonum);
-                case 5:
+                case vi_eanum:
                     return eanum;
-                case 6:
+                case vi_edebit:
                     // A zero amount shows as an empty cell, not as 0.
                     return edebit == 0 ? "" : GetStrView(GetParentCompany(), edebit);
-                case 7:
+                case vi_ecredit:
                     return ecredit == 0 ? "" : GetStrView(GetParentCompany(), ecredit);
-                case 8:
+                case vi_enote:
                     return enote;
                 default:
                     Tclog.E(TAGG, "illegal vi=" + vi);
