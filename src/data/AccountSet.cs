@@ -242,7 +242,7 @@ namespace draterel.data {
 				// leave all to 0, except earnings, which will be recalculated next year in any case
 				return;
 			}
-			Rparam rparam = (Rparam) fromCompany.GetRparamSet().Get(Rparam.GetMapKey(2));
+			Rparam rparam = (Rparam) fromCompany.GetRparamSet().Get(Rparam.GetMapKey(Rparam.RID_TBALANCE));
 			// This sets the redate of the from-company's rparam 2 in place. Balances are computed
 			// up to 31 December of its cyear.
 			rparam.SetRedate(draterel.util.Tcdate.GetDateYMD(fromCompany.GetCyear(), 12, 31)); // end of financial year

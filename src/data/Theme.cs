@@ -529,7 +529,7 @@ public class Theme : BaseDataob, IDataob {
      */
     public string GetNextTname() {
         // Example: tld 1 and tid 4 give S.Get("dark") followed by " 4".
-        return (tld == 0 ? S.Get("light") : S.Get("dark")) + " " + tid;
+        return (tld == THEME_LIGHT ? S.Get("light") : S.Get("dark")) + " " + tid;
     }
 
     //----------------------- GET/SET
