@@ -150,7 +150,7 @@ namespace draterel.data
         {
             // Also copies the computed class and the running totals, but not the entry set or the
             // report lists.
-            Account xaccount = new(company)
+            return new Account(company)
             {
                 pasnum = pasnum,
                 asnum = asnum,
@@ -170,7 +170,6 @@ namespace draterel.data
                 cprint = cprint,
                 compasnum = compasnum
             };
-            return xaccount;
         }
 
         /// <summary>

@@ -1045,11 +1045,11 @@ namespace draterel.data
             Tclog.D(mytag, "x stid=" + settings.GetStid());
             string mapKey = Theme.GetMapKey(settings.GetStid());
             Tclog.D(mytag, "mapkey=" + mapKey);
-            if (((Theme)themeSet.Get(Theme.GetMapKey(settings.GetStid())))==null)
+            if (themeSet.Get(mapKey)==null)
             {
                 Tclog.D(mytag, "theme Is null");
             }
-            return (Theme)themeSet.Get(Theme.GetMapKey(settings.GetStid()));
+            return (Theme)themeSet.Get(mapKey);
         }
 
         public TphraseSet GetTphraseSet()

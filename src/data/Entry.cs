@@ -87,8 +87,7 @@ namespace draterel.data
         {
             // Copies every field, including the isDebit flag, into a new entry under the given
             // company.
-            Entry entry;
-            entry = new Entry(company)
+            return new Entry(company)
             {
                 evnum = this.evnum,
                 eonum = this.eonum,
@@ -99,7 +98,6 @@ namespace draterel.data
 
                 isDebit = this.isDebit
             };
-            return entry;
         }
 
         /**

@@ -183,26 +183,24 @@ namespace draterel.data
 		{
 			// The value order must match FIELDSEP and the vi_ constants; GetSaveLine is told to
 			// leave out position 0.
-			string [] values = {
+			return new string [] {
 				Tcint.GetStr (vnum),
 				Tcdate.GetDateSaveStr (vdate),
 				vnote,
 				Tcbool.GetStr(vrecur),
 			};
-			return values;
 		}
 		/** get value list for CSV file */
 		public override string[] GetCsvValues ()
 		{
 			// A header row has exactly four fields, which ImportCsv checks; vrecur is not
 			// exported, so it is lost on a CSV round trip.
-			string [] values = {
+			return new string [] {
 				"V", // line begin
 				Tcint.GetStr (vnum),
 				Tcdate.GetDateStr(vdate),
 				vnote,
 			};
-			return values;
 		}
 
 		/** get a value of this voucher as a string for view, except entry values */
@@ -384,10 +382,9 @@ namespace draterel.data
 			if (IsDataLineError (line)) {
 				return;
 			}
-			string data = line;
 			// The first two characters are the line tag and its separator, e.g. "v " in the line
 			// that ImportCsv builds. Each part then starts with a one-letter field id.
-			foreach (string part in Tcstr.SplitI (data.Substring (2, data.Length - 2))) {
+			foreach (string part in Tcstr.SplitI (line.Substring (2, line.Length - 2))) {
 				char cid = part [0];
 				string val = GetLineFieldValue (part);
 				switch (cid) {
