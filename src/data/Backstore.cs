@@ -81,10 +81,10 @@ namespace draterel.data {
 
     public void SetFrom(IDataob dataob) {
       // Throws InvalidCastException when given any other dataob type.
-      Backstore num=(Backstore)dataob;
-      bid=num.bid;
-      bsize=num.bsize;
-      btype=num.btype;
+      Backstore source=(Backstore)dataob;
+      bid=source.bid;
+      bsize=source.bsize;
+      btype=source.btype;
     }
  
     public string GetSortKey() {

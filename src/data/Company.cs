@@ -107,11 +107,11 @@ public class Company : BaseDataob, IDataob
 		cyear =                   Tcdate.GetYearNow();
 		cname =                   "-";
 		clnum =                   5;
-		InitPart1();
+		InitDefaults();
 		active =                  false;
 	}
 
-	void InitPart1() {
+	void InitDefaults() {
 		canumlen =                4;
 		canumeric =               true;
 		cdecnum =                 2;
@@ -137,7 +137,7 @@ public class Company : BaseDataob, IDataob
 		const String tag = "Company/reset000";
 		cname =                       "DrateRel Sample";
 		clnum =                       5;
-		InitPart1();
+		InitDefaults();
 		Tclog.D(tag, "- isPopulated=" + IsPopulated());
 	}
 
@@ -389,20 +389,20 @@ public class Company : BaseDataob, IDataob
 				x =     new[] { 9L, 0 };
 			}
 		} else {
-			String decSeep = Tcchar.GetStr(cdecsep);
+			String decSep = Tcchar.GetStr(cdecsep);
 			if (decSepCount == 0) {
 				// With no decimal part, zeros are appended so the split below always has a second
 				// part. "12" becomes "12.00".
-				valueStr += decSeep + Tcstr.Fill(cdecnum, '0');
+				valueStr += decSep + Tcstr.Fill(cdecnum, '0');
 			}
-			String[] splits = Tcstr.Splits(valueStr, decSeep);
+			String[] splits = Tcstr.Splits(valueStr, decSep);
 			int decLen = splits[1].Length;
 			if (decLen < cdecnum) {
 				// The decimal digits sit at the end of the string, so padding the whole string
 				// pads them.
 				valueStr   +=    Tcstr.Fill(cdecnum - decLen, '0');
 			} else if (decLen > cdecnum) {
-				valueStr =    splits[0] + decSeep + splits[1].Substring(0, cdecnum);
+				valueStr =    splits[0] + decSep + splits[1].Substring(0, cdecnum);
 			}
 			// Remove decimal separator
 			valueStr = Tcstr.RemoveAllChars(valueStr, cdecsep);

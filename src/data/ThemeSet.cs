@@ -114,9 +114,9 @@ public class ThemeSet : BaseDataobSet, IDataobSet {
         var ls = new List<string>();
         Settings settings = CompanySet.GetInstance().GetSettings();
         var tlist = GetList();
-        foreach (Theme informe in tlist) {
-            string s = $"{informe.GetTid()} {informe.GetTname()}";
-            if (settings.GetStid() == informe.GetTid()) {
+        foreach (Theme theme in tlist) {
+            string s = $"{theme.GetTid()} {theme.GetTname()}";
+            if (settings.GetStid() == theme.GetTid()) {
                 // The HTML character reference for a check mark marks the theme that is currently
                 // selected in the settings.
                 s += " &#10003;";

@@ -236,7 +236,7 @@ namespace draterel.data
 		{
 			const string TAGI = "Voucher/setViewValue";
 			Tclog.D (TAGI, "vi=" + vi + " value=" + value);
-			bool sucess = true;
+			bool success = true;
 			switch (vi) {
 			case vi_vdate:
 				SetVdateStr (Tcstr.GetEntryDate (value));
@@ -259,20 +259,20 @@ namespace draterel.data
 						long absbal = Math.Abs (GetBalance ());
 						if (absbal == 0) {
 							ActivityManager.GetActiveActivity().AddError(new string[] { "0", "#is", "#illegal" }); // error: zero amount is not allowed
-							sucess = false;
+							success = false;
 						} else {
 							value = Tcmoney.GetStrView (GetParentCompany(), absbal);
 						}
 					}
-					if (sucess) {
-						sucess = entry.SetViewValue (vi, value);
+					if (success) {
+						success = entry.SetViewValue (vi, value);
 					}
 				} else {
 					Tclog.D(TAGI, "no currEntry");
 				}
 				break;
 			}
-			return sucess;
+			return success;
 		}
 
 		/** get the value of a field of this dataob for the save line */
@@ -385,9 +385,9 @@ namespace draterel.data
 			// The first two characters are the line tag and its separator, e.g. "v " in the line
 			// that ImportCsv builds. Each part then starts with a one-letter field id.
 			foreach (string part in Tcstr.SplitI (line.Substring (2, line.Length - 2))) {
-				char cid = part [0];
+				char fieldId = part [0];
 				string val = GetLineFieldValue (part);
-				switch (cid) {
+				switch (fieldId) {
 				case 'i':
 					// Text that is not a number gives vnum 0; while the entry set is still empty,
 					// only the voucher number changes.
