@@ -179,33 +179,33 @@ public class Company : BaseDataob, IDataob
 	public Company GetDeepCopy(Company fromCompany) {
 		Tclog.D(TAG + "/getDeepCopy", "x fromCompany=" + fromCompany.GetMapKey());
 		const String tag = "Company/getDeepCopy";
-		var x = (Company)GetCopy(fromCompany);
-		x.accountSet =                accountSet.GetCopy(x);
-		x.voucherSet =                voucherSet.GetCopy(x);
-		x.rparamSet =                 rparamSet.GetCopy(x);
+		var copy = (Company)GetCopy(fromCompany);
+		copy.accountSet =             accountSet.GetCopy(copy);
+		copy.voucherSet =             voucherSet.GetCopy(copy);
+		copy.rparamSet =              rparamSet.GetCopy(copy);
 		Tclog.D(tag, "-");
-		return x;
+		return copy;
 	}
 
 	/// <summary>
 	/// Copies the settings only. The active flag and the data sets of the target are kept.
 	/// </summary>
 	public void SetFrom(IDataob dataob) {
-		var x = (Company)dataob;
-		cid =                   x.cid;
-		cyear =                 x.cyear;
-		cname =                 x.cname;
-		clnum =                 x.clnum;
-		canumlen =              x.canumlen;
-		canumeric =             x.canumeric;
-		cdecnum =               x.cdecnum;
-		cdecsep =               x.cdecsep;
-		cgrpsep =               x.cgrpsep;
-		cgrplen =               x.cgrplen;
-		cdivider =              x.cdivider;
-		cdatsep =               x.cdatsep;
-		cdatylen =              x.cdatylen;
-		cdatorder =             x.cdatorder;
+		var source = (Company)dataob;
+		cid =                   source.cid;
+		cyear =                 source.cyear;
+		cname =                 source.cname;
+		clnum =                 source.clnum;
+		canumlen =              source.canumlen;
+		canumeric =             source.canumeric;
+		cdecnum =               source.cdecnum;
+		cdecsep =               source.cdecsep;
+		cgrpsep =               source.cgrpsep;
+		cgrplen =               source.cgrplen;
+		cdivider =              source.cdivider;
+		cdatsep =               source.cdatsep;
+		cdatylen =              source.cdatylen;
+		cdatorder =             source.cdatorder;
 	}
 
 	// Returns this company (the dataob instance).
@@ -748,16 +748,16 @@ public class Company : BaseDataob, IDataob
 		if (!IsError()) {
 			return null;
 		}
-		var x = new List<String>();
+		var messages = new List<String>();
 		foreach (var code in ErrorGetcodes()) {
 			int iCode = Tcint.GetInt(code);
 			switch (iCode) {
 			case 1:
-				x.Add(S.GetMessage("#name", "#emptyerror"));
+				messages.Add(S.GetMessage("#name", "#emptyerror"));
 				break;
 			}
 		}
-		return x;
+		return messages;
 	}
 
 	public void ToLog() {  // For debug purpose outputs object contents as info in log file.

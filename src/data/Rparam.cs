@@ -157,23 +157,23 @@ namespace draterel.data {
     /// Copies every field; parent company and index stay.
     /// </summary>
     public void SetFrom(IDataob dataob) {
-      Rparam x=(Rparam)dataob;
-      rid=x.rid;
-      rsdate=x.rsdate;
-      redate=x.redate;
-      rtolevel=x.rtolevel;
-      rpacc=x.rpacc;
-      rpzero=x.rpzero;
-      rppg=x.rppg;
-      rpbrks=x.rpbrks;
-      rlpp=x.rlpp;
-      rfont=x.rfont;
-      rcomp=x.rcomp;
-      ctycomp=x.ctycomp;
-      ctysdate=x.ctysdate;
-      ctyedate=x.ctyedate;
-      subtype=x.subtype;
-      subdata=x.subdata;
+      Rparam source=(Rparam)dataob;
+      rid=source.rid;
+      rsdate=source.rsdate;
+      redate=source.redate;
+      rtolevel=source.rtolevel;
+      rpacc=source.rpacc;
+      rpzero=source.rpzero;
+      rppg=source.rppg;
+      rpbrks=source.rpbrks;
+      rlpp=source.rlpp;
+      rfont=source.rfont;
+      rcomp=source.rcomp;
+      ctycomp=source.ctycomp;
+      ctysdate=source.ctysdate;
+      ctyedate=source.ctyedate;
+      subtype=source.subtype;
+      subdata=source.subdata;
     }
 
     public string GetSortKey() {

@@ -151,22 +151,22 @@ public class Theme : BaseDataob, IDataob {
      */
     public void SetFrom(IDataob dataob) {
         // Throws InvalidCastException when given anything other than a Theme.
-        var pt = (Theme)dataob;
-        tid = pt.tid;
-        tname = pt.tname;
-        tld = pt.tld;
-        tbcolor = pt.tbcolor;
-        tblight = pt.tblight;
-        ttcolor1 = pt.ttcolor1;
-        ttlight1 = pt.ttlight1;
-        ttcolor2 = pt.ttcolor2;
-        ttlight2 = pt.ttlight2;
-        tfcolor1 = pt.tfcolor1;
-        tflight1 = pt.tflight1;
-        tfcolor2 = pt.tfcolor2;
-        tflight2 = pt.tflight2;
-        tacolor = pt.tacolor;
-        talight = pt.talight;
+        var source = (Theme)dataob;
+        tid = source.tid;
+        tname = source.tname;
+        tld = source.tld;
+        tbcolor = source.tbcolor;
+        tblight = source.tblight;
+        ttcolor1 = source.ttcolor1;
+        ttlight1 = source.ttlight1;
+        ttcolor2 = source.ttcolor2;
+        ttlight2 = source.ttlight2;
+        tfcolor1 = source.tfcolor1;
+        tflight1 = source.tflight1;
+        tfcolor2 = source.tfcolor2;
+        tflight2 = source.tflight2;
+        tacolor = source.tacolor;
+        talight = source.talight;
     }
 
     /**

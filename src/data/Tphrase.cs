@@ -90,10 +90,10 @@ public class Tphrase : BaseDataob, IDataob {
      * @param dataob
      */
     public void SetFrom(IDataob dataob){
-        var pt = (Tphrase)dataob;
-        tlang = pt.tlang;
-        tkey = pt.tkey;
-        tvalue = pt.tvalue;
+        var source = (Tphrase)dataob;
+        tlang = source.tlang;
+        tkey = source.tkey;
+        tvalue = source.tvalue;
     }
 
     /**
