@@ -113,12 +113,12 @@ internal class Client
     var httpReq = tcpReq.GetHttpReq();
 
     // buraya 0 gelmemeli
-    if(httpReq.GetReqType() == 0) // nop
+    if(httpReq.GetReqType() == HttpReq.TYPE_NOP) // nop
     {
       Tclog.D(myname, "nop found");
       await ProcessReqError();
     }
-    else if(httpReq.GetReqType() == 9) // error
+    else if(httpReq.GetReqType() == HttpReq.TYPE_ERROR) // error
     {
       await ProcessReqError();
       return;
@@ -130,7 +130,7 @@ internal class Client
       byte[] contentBytes = null;  
       String cacheControl;
     
-      if(httpReq.GetReqType() == 1) // tpl
+      if(httpReq.GetReqType() == HttpReq.TYPE_CTRL) // tpl
       {
         Tclog.D(myname, "tpl found");   
         cacheControl = "no-cache";
@@ -150,7 +150,7 @@ internal class Client
         // Resources may be cached by the browser for one day, since 86400 = 24*60*60 seconds.
         cacheControl = "private, max-age=86400";
        
-        if(httpReq.GetReqType() == 2) // image resource
+        if(httpReq.GetReqType() == HttpReq.TYPE_IMG) // image resource
         {
           try
           {
