@@ -93,7 +93,7 @@ namespace draterel.http
             if (!IsTcreq)
             {
                 // A null string makes HttpReq report TYPE_ERROR.
-                return new HttpReq(null, 0);
+                return new HttpReq(null, HttpReq.METHOD_GET);
             }
             // http request is GET/POST line and header line
             // multiple header lines possible: "\r\n"
