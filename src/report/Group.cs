@@ -197,7 +197,7 @@ public class Group : Report, IReportob
             GroupRow row = new GroupRow(this, 0, account, null, null, compAccount);
             // When the last row was a lone plain account and has just been removed, prevRow must
             // move to the new last row so IsSimilar compares against what is really in the list.
-            if (IsLonelyAccountRow(row)) prevRow = (GroupRow)GetRows()[GetRows().Count - 1];
+            if (CheckLonelyAccountRow(row)) prevRow = (GroupRow)GetRows()[GetRows().Count - 1];
             if (row.IsSimilar(prevRow)) continue;
             GetRows().Add(row);
             prevRow = row;
@@ -260,7 +260,7 @@ public class Group : Report, IReportob
                 if (account.IsAprintOptional() && !GetRparam().IsRpzero() && account.GetCbalance() == 0 && compAccount.GetCbalance() == 0) continue;
             }
             GroupRow row = new GroupRow(this, 0, account, null, null, compAccount);
-            if (IsLonelyAccountRow(row)) prevRow = (GroupRow)GetRows()[GetRows().Count - 1];
+            if (CheckLonelyAccountRow(row)) prevRow = (GroupRow)GetRows()[GetRows().Count - 1];
             if (row.IsSimilar(prevRow)) continue;
             GetRows().Add(row);
             prevRow = row;
@@ -320,7 +320,7 @@ public class Group : Report, IReportob
     /// account. The set's final account is kept. This removes from the rows as a side effect, and
     /// needs at least two rows.
     /// </summary>
-    bool IsLonelyAccountRow(GroupRow nextRow)
+    bool CheckLonelyAccountRow(GroupRow nextRow)
     {
         string TAGG = "CheckLonelyAccountRow";
 
