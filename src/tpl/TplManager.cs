@@ -48,10 +48,10 @@ namespace draterel.tpl
    // Every template is reloaded, and static refs are resolved file by file, before any include is
    // expanded, so every include target is present.
    tplScanners.Clear();
-   var dirInfo = Directory.GetFiles(tpldir);
-   foreach (string info in dirInfo)
+   var filePaths = Directory.GetFiles(tpldir);
+   foreach (string filePath in filePaths)
    {
-    Add(Path.GetFileName(info));
+    Add(Path.GetFileName(filePath));
    }
 
    // An include first expands its target's own includes and then copies its text, so the
