@@ -70,7 +70,7 @@ namespace draterel.tpl
    Tclog.D(TAG + "/GetResourceTemplateResp", "v");
    var tplResourceHandler = new TplResourceHandler();
    // Keyed by the bare file name; an unknown name gives "".
-   TplScanner tplScanner = tplScanners.TryGetValue(httpReq.GetFileName(), out var _out) ? _out : null;
+   TplScanner tplScanner = tplScanners.GetValueOrDefault(httpReq.GetFileName());
    if (tplScanner != null)
    {
     return tplScanner.GetTemplateString(tplResourceHandler);
@@ -93,7 +93,7 @@ namespace draterel.tpl
     Tclog.D(mytag, "tplname=" + tplname);
    }
 
-   TplScanner tplScanner = tplScanners.TryGetValue(tplname, out var _out) ? _out : null;
+   TplScanner tplScanner = tplScanners.GetValueOrDefault(tplname);
    if (tplScanner != null)
    {
     return tplScanner.GetTemplateString(tplCall);
