@@ -39,7 +39,7 @@ namespace draterel.data
             Utfchars.Init();
             Netapp.Installation();
             S.Init();
-            // Fills Tcfile.attr and Tcfile.ivarr before any data file is read below.
+            // Fills Tcfile.aesKey and Tcfile.ivarr before any data file is read below.
             InitCinfo();
             propcompanyset = AppConfig.iniDirStr + Tcp.DS + "config.companyset.xml";
             propthemeset = AppConfig.iniDirStr + Tcp.DS + "config.themeset.xml";
@@ -883,7 +883,7 @@ namespace draterel.data
 
         private static void InitCinfo()
         {
-            Tcfile.attr = new byte[]{ Tcmoney.DT,DT,Tcstr.DT,Voucher.DT,EntrySet.DT,Tcchar.DT,RparamSet.DT,AccountSet.DT,Tcsystem.DT,Tcdate.DT,Company.DT,Rparam.DT,VoucherSet.DT,Settings.DT,Backstore.DT,Entry.DT };
+            Tcfile.aesKey = new byte[]{ Tcmoney.DT,DT,Tcstr.DT,Voucher.DT,EntrySet.DT,Tcchar.DT,RparamSet.DT,AccountSet.DT,Tcsystem.DT,Tcdate.DT,Company.DT,Rparam.DT,VoucherSet.DT,Settings.DT,Backstore.DT,Entry.DT };
             Tcfile.ivarr = new byte[]{ Backstore.DT,Voucher.DT,RparamSet.DT,Theme.DT,Tcsystem.DT,AccountSet.DT,Entry.DT,EntrySet.DT,Tcmoney.DT,Settings.DT,BackstoreSet.DT,Tcchar.DT,VoucherSet.DT,Account.DT,Tcdate.DT,Company.DT };
         }
 

@@ -23,7 +23,7 @@ namespace draterel.util
 
         /* operations of write database */
 
-        public static byte[] attr = Encoding.ASCII.GetBytes("PLACEHOLDER_KEY_32_BYTES_LONG!!!");
+        public static byte[] aesKey = Encoding.ASCII.GetBytes("PLACEHOLDER_KEY_32_BYTES_LONG!!!");
                                                 // 16byte x 2 = 32byte = 256bit
         public static byte[] ivarr = Encoding.ASCII.GetBytes("PLACEHOLDER_IV16"); // 128bit = 16byte
         
@@ -584,8 +584,8 @@ namespace draterel.util
                 aes.Mode = CipherMode.CBC;
                 aes.Padding = PaddingMode.PKCS7;
 
-                byte[] key = new byte[attr.Length];
-                Array.Copy(attr, key, attr.Length);
+                byte[] key = new byte[aesKey.Length];
+                Array.Copy(aesKey, key, aesKey.Length);
                 byte[] iv = new byte[16];
                 Array.Copy(ivarr, iv, 16);
 
@@ -620,8 +620,8 @@ namespace draterel.util
                 aes.Mode = CipherMode.CBC;
                 aes.Padding = PaddingMode.PKCS7;
 
-                byte[] key = new byte[attr.Length];
-                Array.Copy(attr, key, attr.Length);
+                byte[] key = new byte[aesKey.Length];
+                Array.Copy(aesKey, key, aesKey.Length);
                 byte[] iv = new byte[16];
                 Array.Copy(ivarr, iv, 16);
 
@@ -649,10 +649,10 @@ namespace draterel.util
             string TAG2 = TAG + "/GeneratePasswordHash";
             Tclog.D(TAG2, "input.len=" + input.Length);
             byte[] inputBytes = Encoding.UTF8.GetBytes(input);
-            byte[] combinedBytes = new byte[inputBytes.Length + attr.Length];
+            byte[] combinedBytes = new byte[inputBytes.Length + aesKey.Length];
 
             Buffer.BlockCopy(inputBytes, 0, combinedBytes, 0, inputBytes.Length);
-            Buffer.BlockCopy(attr, 0, combinedBytes, inputBytes.Length, attr.Length);
+            Buffer.BlockCopy(aesKey, 0, combinedBytes, inputBytes.Length, aesKey.Length);
 
             string ret = System.Convert.ToBase64String(SHA256.HashData(combinedBytes));
 
