@@ -27,12 +27,12 @@ namespace draterel.util
 
         public static String GetDateStrUsr(DateTime dvalue)     // user date FORMAT
         {
-            data.Company f = data.CompanySet.GetActiveCompany();
+            data.Company company = data.CompanySet.GetActiveCompany();
 
             int yyyy = GetYearInt(dvalue);
             int mm = GetMonthInt112(dvalue);
             int dd = GetDayOfMonth(dvalue);
-            switch (f.GetDatorderNum())
+            switch (company.GetDatorderNum())
             {
                 case 0:             // Y-M-D
                     {
