@@ -427,8 +427,8 @@ namespace draterel.util
             }
             try
             {
-                bool srcIsFile = srcpath.Substring(srcpath.Length-5, srcpath.Length- (srcpath.Length- 5)).Contains('.') ;
-                bool dstIsFile = dstpath.Substring(dstpath.Length-5, dstpath.Length- (dstpath.Length- 5)).Contains('.');
+                bool srcIsFile = srcpath.Substring(srcpath.Length-5, 5).Contains('.') ;
+                bool dstIsFile = dstpath.Substring(dstpath.Length-5, 5).Contains('.');
 
                 if (srcIsFile)
                 {
