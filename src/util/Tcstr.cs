@@ -370,7 +370,6 @@ namespace draterel.util
 
   public static string ByteArrayToLogString(byte[] array)
   {
-   string mytag = TAG + "/ByteArrayToLogString";
    System.Text.StringBuilder sb = new System.Text.StringBuilder();
    sb.Append("len=").Append(array.Length);
    for (int ii = 0; ii < array.Length; ii++)
