@@ -37,7 +37,7 @@ namespace draterel.data {
     private const int SUBTYPE_LEDGER_FROM_TBALANCE=2;
 
     /// <summary>
-    /// ActivityReport hard-codes vi 3 (rtolevel) and vi 10 (rcomp).
+    /// ActivityReport reads vi 3 (rtolevel) and vi 10 (rcomp) through vi_rtolevel and vi_rcomp.
     /// </summary>
     public static readonly string[] VIEWFIELDNAMES={
       "rid","rsdate","redate","rtolevel","rpacc","rpzero","rppg","rpbrks","rlpp","rfont","rcomp"
