@@ -42,12 +42,32 @@ public class App
     Assert.True(Running(), "server did not start");
   }
 
-  /// <summary>Stops the program's server and starts the program again on the same folder.</summary>
-  public static void Restart()
+  /// <summary>Stops the program's server, or the program by stop, and starts the program again on the same folder.</summary>
+  public static void Restart(Action? stop = null)
   {
     Start();
-    Netapp.GetHttpServer().Stop();
+    int port = new Uri(Netapp.GetListeningInfo()).Port;
+    (stop ?? Netapp.GetHttpServer().Stop)();
+    // the listener lets go of its port on its own thread after Stop: wait for it, as the program
+    // aborts when the port is taken
+    for (int i = 0; i < 100 && !PortFree(port); i++)
+      Thread.Sleep(50);
     Boot();
+  }
+
+  static bool PortFree(int port)
+  {
+    try
+    {
+      var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, port);
+      listener.Start();
+      listener.Stop();
+      return true;
+    }
+    catch (System.Net.Sockets.SocketException)
+    {
+      return false;
+    }
   }
 
   static bool Running()
@@ -67,7 +87,15 @@ public class App
   public static string Open()
   {
     Start();
-    Page = client.GetStringAsync(ActivityManager.GetStartUrl()).Result;
+    // a start opens its own start URL once the data are read, which renews the start token: a
+    // request that crossed it is refused and asked again
+    for (int i = 0; i < 50; i++)
+    {
+      Page = client.GetStringAsync(ActivityManager.GetStartUrl()).Result;
+      if (!Page.Contains("<h1>" + S.GetMessage("#unauthorized") + "</h1>"))
+        break;
+      Thread.Sleep(100);
+    }
     return Page;
   }
 

@@ -294,16 +294,7 @@ public class Screens4Tests
       Assert.Contains(Directory.GetFiles(AppConfig.dbDirStr), f => f.EndsWith("settings.enc"));
 
       // stop the program and start it again on the same folder
-      TcApplication.form!.Closing();
-      using (var probe = new HttpClient { Timeout = TimeSpan.FromSeconds(2) })
-      {
-        for (int i = 0; i < 50; i++)
-        {
-          try { probe.GetAsync(Netapp.GetListeningInfo() + "/favicon.ico").Wait(); Thread.Sleep(100); }
-          catch { break; }
-        }
-      }
-      App.Boot();
+      App.Restart(TcApplication.form!.Closing);
       Assert.True(Se().IsSencrypt());
       Assert.Contains(hed, App.Open());
       string page = Maint("acsettings");
