@@ -183,20 +183,20 @@ public class ActivityReportCommon {
 	private void MonthClickBwd() {
 		String tag = TAG + "/MonthClickBwd";
 		Tclog.D(tag, "v");
-		Mxwd(-1);
+		StepMonths(-1);
 	}
 
 	private void MonthClickFwd() {
 		String tag = TAG + "/MonthClickFwd";
 		Tclog.D(tag, "v");
-		Mxwd(1);
+		StepMonths(1);
 	}
 
 	/// <summary>
 	/// Journals and ledgers shift both ends of the range. Other reports shift only the end date.
 	/// The end date is then set to the last day of its month.
 	/// </summary>
-	private void Mxwd(int month) {
+	private void StepMonths(int month) {
 		Rparam rparam = reportob.GetRparam();
 		if (rparam.IsJournal() || rparam.IsLedger()) {
 			rparam.SetRsdate(draterel.util.Tcdate.AddDateByMonths(rparam.GetRsdate(), month));
