@@ -132,8 +132,8 @@ public class ActivityAccount: ActivityBase, IActivityob, ITplCall {
 
       else if (ac.StartsWith("menu-")) {
          if (ac.Equals("menu-0")) {
-            string fcn = ((AccountSet)this.GetCurrset()).ExportCsv($"account-{CompanySet.GetActiveCompany().GetMapKey()}.csv");
-            this.AddInfoSmaller([AppConfig.GetRealPath(fcn), "#saved"]);
+            string exportname = ((AccountSet)this.GetCurrset()).ExportCsv($"account-{CompanySet.GetActiveCompany().GetMapKey()}.csv");
+            this.AddInfoSmaller([AppConfig.GetRealPath(exportname), "#saved"]);
          }
          else if (ac.Equals("menu-1")) {
             this.visibox = true;

@@ -260,13 +260,13 @@ namespace draterel.activity
 	}
 	else if (param.Equals("pcm-cdatorder"))
 	{
-          List<PmenuListItem> cdaos = new List<PmenuListItem>();
+          List<PmenuListItem> cdatorders = new List<PmenuListItem>();
           // View texts and stored values are parallel arrays, paired by index.
           for(int i = 0; i < Company.cdatorder_viewoptions.Length; i++)
 	  {
-            cdaos.Add(new PmenuListItem(Company.cdatorder_viewoptions[i], Company.cdatorder_options[i]));
+            cdatorders.Add(new PmenuListItem(Company.cdatorder_viewoptions[i], Company.cdatorder_options[i]));
 	  }
-          return (new PickMenu("cdatorder", cdaos) { wide = true }).GetContent();
+          return (new PickMenu("cdatorder", cdatorders) { wide = true }).GetContent();
 	}
 	else if (insmenu && param.Equals("pcm-ins"))
 	{
