@@ -667,8 +667,12 @@ namespace draterel.util
         public static string GenerateSaltedPasswordHash(string input)
         {
             byte[] salt = RandomNumberGenerator.GetBytes(16);
-            return "p2$" + System.Convert.ToBase64String(salt) + "$"
-                + System.Convert.ToBase64String(Rfc2898DeriveBytes.Pbkdf2(input, salt, 100000, HashAlgorithmName.SHA256, 32));
+            return "p2$" + System.Convert.ToBase64String(salt) + "$" + System.Convert.ToBase64String(Pbkdf2(input, salt));
+        }
+
+        private static byte[] Pbkdf2(string input, byte[] salt)
+        {
+            return Rfc2898DeriveBytes.Pbkdf2(input, salt, 100000, HashAlgorithmName.SHA256, 32);
         }
 
         /// <summary>
@@ -682,8 +686,8 @@ namespace draterel.util
             {
                 return GeneratePasswordHash(input).Equals(stored);
             }
-            byte[] hash = Rfc2898DeriveBytes.Pbkdf2(input, System.Convert.FromBase64String(parts[1]), 100000, HashAlgorithmName.SHA256, 32);
-            return CryptographicOperations.FixedTimeEquals(hash, System.Convert.FromBase64String(parts[2]));
+            return CryptographicOperations.FixedTimeEquals(Pbkdf2(input, System.Convert.FromBase64String(parts[1])),
+                System.Convert.FromBase64String(parts[2]));
         }
 
         public static string GenerateFileHash(List<string> lines)
